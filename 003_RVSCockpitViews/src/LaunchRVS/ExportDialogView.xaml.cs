@@ -1,0 +1,34 @@
+/*
+ * Export dialog that binds to the view model it is given and blocks until that view model calls
+ * CloseWindow, then returns the result passed there. Closing the window any other way returns a
+ * default new result.
+ */
+using System.Windows;
+using RVSCockpit.ViewModels.LaunchRVS;
+using RVSCockpit.ViewModels.ModalDialogs;
+
+namespace RVSCockpit.Views.LaunchRVS
+{
+    public partial class ExportDialogView : Window, IModalDialogView<ExportDialogViewmodel, ExportDialogResult>
+    {
+        public ExportDialogView()
+        {
+            InitializeComponent();
+        }
+
+        public ExportDialogResult ShowDialog(ExportDialogViewmodel worker)
+        {
+            var result = new ExportDialogResult();
+            // Assigned before the window is shown and replacing any earlier callback, so the view
+            // model can end this dialog and hand back its result.
+            worker.CloseWindow = ((ExportDialogResult arg) =>
+            {
+                result = arg;
+                this.Close();
+            });
+            this.DataContext = worker;
+            base.ShowDialog();
+            return result;
+        }
+    }
+}

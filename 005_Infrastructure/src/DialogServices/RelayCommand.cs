@@ -1,0 +1,50 @@
+/*
+ * Adapts a parameterless Action and an optional Func<bool> to RelayCommandBase, naming the command
+ * DeclaringType.Method for its log lines. For example, the method group ClosePopupClick on
+ * PopUpContainerViewmodel yields PopUpContainerViewmodel.ClosePopupClick.
+ */
+using Prism.Commands;
+using System;
+using System.Threading.Tasks;
+
+namespace Infrastructure.DialogServices
+{
+    //################################################################################################################################
+    [System.Diagnostics.DebuggerStepThrough]
+    public class RelayCommand : RelayCommandBase
+    {
+        /// <summary>
+        /// Without a predicate the command can always execute.
+        /// </summary>
+        public RelayCommand(Action executeMethode)
+            : this(executeMethode, () => true)
+        { }
+        
+        public RelayCommand(
+            Action executeMethode, 
+            Func<bool> canExecuteMethode)
+            : base(o => executeMethode(),
+               o => canExecuteMethode(), 
+               $"{executeMethode.Method.DeclaringType.Name}.{executeMethode.Method.Name}")
+        {
+            if (executeMethode == null || 
+                canExecuteMethode == null)
+                throw new ArgumentNullException("executeMethode", "RelayCommandDelegatesCannotBeNull");
+        }
+
+        public virtual bool CanExecute()
+        {
+            return CanExecute(null);
+        }
+        /// <summary>
+        /// The returned task completes after the action has run and any exception has been shown
+        /// and logged.
+        /// </summary>
+        public virtual Task Execute()
+        {
+
+            return Execute(null);
+        }
+
+    }
+}
