@@ -46,3 +46,13 @@ namespace RVSCockpit.Models.RVS15Version
         }
     }
 }
+
+namespace RVSCockpit.Models.RVS15Version
+{
+    /// <summary>Scope of an update request in UpdateInfo.csv: the whole database or a part of it.</summary>
+    public enum AnforderungUmfangEnum
+    {
+        Teil,
+        Gesamt
+    }
+}

@@ -20,7 +20,6 @@ using Infrastructure;
 using Prism;
 using Prism.Events;
 using Prism.Regions;
-using Prism.Commands;
 using Infrastructure.Constants;
 using SettingsService.Events;
 

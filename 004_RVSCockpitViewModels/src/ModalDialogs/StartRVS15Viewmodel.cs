@@ -8,7 +8,6 @@
  */
 namespace RVSCockpit.ViewModels.ModalDialogs
 {
-    using Prism.Commands;
     using Prism.Events;
     using Prism.Mvvm;
     using Prism.Regions;

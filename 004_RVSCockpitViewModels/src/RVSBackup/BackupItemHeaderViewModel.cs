@@ -3,7 +3,6 @@
  * creation time and modification time. Each property notifies bindings on change. Nothing here
  * resets the other columns when one is set, so keeping a single active column is up to the caller.
  */
-using Prism.Commands;
 using Prism.Mvvm;
 
 namespace RVSCockpit.ViewModels.RVSBackup

@@ -3,7 +3,6 @@
  * DeclaringType.Method for its log lines. For example, the method group ClosePopupClick on
  * PopUpContainerViewmodel yields PopUpContainerViewmodel.ClosePopupClick.
  */
-using Prism.Commands;
 using System;
 using System.Threading.Tasks;
 
