@@ -3,7 +3,6 @@
  * the installation type and the folders of RVS. A value that is absent falls back to a folder
  * below BasePath, which itself defaults to the common application-data folder.
  */
-using Destructurama.Attributed;
 using Microsoft.Win32;
 using System;
 using System.IO;
