@@ -1,0 +1,37 @@
+/*
+ * The Reych's master data: number, name and GUID, this installation (MyInstance) and the RVS
+ * instances known to it.
+ */
+using RVSCockpit.Models.ReychsDescriptor;
+using System;
+using System.Collections.Generic;
+
+namespace RVSCockpit.Models.ReychsStammdaten
+{
+    public class Reych
+    {
+        public int Reychsnummer { get; set; }
+        public string Reychsname { get; set; }
+        public Guid ReychsGuid { get; set; }
+        public RVSInstance MyInstance { get; set; }
+        public List<RVSInstance> RVSInstances { get; set; } = new List<RVSInstance>();
+
+        /// <summary>Adds the instance, replacing one with the same GUID.</summary>
+        public void AddRVS(RVSInstance instance)
+        {
+            RemoveRVS(instance.InstanceGuid);
+            RVSInstances.Add(instance);
+        }
+
+        public void RemoveRVS(Guid instanceGuid) => RVSInstances.RemoveAll(p => p.InstanceGuid == instanceGuid);
+
+        /// <summary>Forgets the Reych's identity and its other instances; this installation stays.</summary>
+        public void RemoveReych()
+        {
+            Reychsnummer = 0;
+            Reychsname = null;
+            ReychsGuid = Guid.Empty;
+            RVSInstances.Clear();
+        }
+    }
+}
