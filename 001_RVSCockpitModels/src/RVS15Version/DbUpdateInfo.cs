@@ -22,7 +22,13 @@ namespace RVSCockpit.Models.RVS15Version
             NewDownloadRequired = 1,
             UseExistingDownload = 2,
             NoInternetConnection = 3,
-            PartDownloadAvailable = 4
+            PartDownloadAvailable = 4,
+            NoRVS_ini = 5,
+            NotForND = NoDownloadAvailable, Kein_DB_Update = NoDownloadAvailable,
+            CompleteOnly = NewDownloadRequired, Download = NewDownloadRequired,
+            PatchOnly = UseExistingDownload, Installation = UseExistingDownload, DeltatauschMitAuszug = UseExistingDownload,
+            NoDownload = NoInternetConnection,
+            DownloadIncomplete = PartDownloadAvailable, Download_ist_unterbrochen = PartDownloadAvailable
         }
 
         public enum DbUpdateActionEnum
@@ -53,6 +59,17 @@ namespace RVSCockpit.Models.RVS15Version
             /// Rückgabewert, wenn die Downloads neu gecheckt werden müssen. Equivalent zu InstalledVersion XOR Downloadstrategy == 'NoDownload'
             /// </summary>
             CheckUpdateStrategy = 8,
+            CantUpdate = 5, Installationdeaktiviert = CantUpdate,
+            GrosserUpdate = 9, MAJOR_UPDATE_3 = GrosserUpdate,
+            RegistryDeaktual = 10, ModulesDeaktual = 11, NoSchuss_ini = 12, NoRVS_ini = 13, RegistryOrSchuss_Incorrect = 14,
+            Blockade = 15, ImportBlock = Blockade,
+            Fehler = Error, Fehlerhaft = Error,
+            NoUpdateNeeded = NoActionRequired,
+            CompleteUpdate = Gesamtauszug_missing, Aktualisieren = Gesamtauszug_missing, MAJOR_UPDATE_1 = Gesamtauszug_missing,
+            DownloadFull = RvsDatenMissing, Neuinstallation = RvsDatenMissing, INITIALISE = RvsDatenMissing,
+            Installieren = Rvs15Missing, MAJOR_UPDATE_2 = Rvs15Missing,
+            DontCheckForUpdate = RunRvs15First, Inaktiv = RunRvs15First,
+            CheckForUpdate = CheckUpdateStrategy, Update = CheckUpdateStrategy, KleinereUpdates = CheckUpdateStrategy, MINOR_UPDATE = CheckUpdateStrategy,
         }
 
         /// <summary>

@@ -114,7 +114,11 @@ namespace RVSCockpit.Models.RVS15Version
             NothingToDo = 0,
             UpdateRVS15 = 1,
             UpdateDaten = 2,
-            UpdateBoth = 3
+            UpdateBoth = 3,
+            NoStrategy = NothingToDo, PreventGeneralUpdate = NothingToDo,
+            Rvs15Update = UpdateRVS15, NeedToUpdate = UpdateRVS15, ProgramLocalUpdateOnly = UpdateRVS15,
+            DatenUpdate = UpdateDaten,
+            Data14Update = UpdateBoth, ProgramLocalAndRemoteUpdateOnOwnRayn = UpdateBoth
         }
 
         public bool RvsDbUpdate { get; set; }

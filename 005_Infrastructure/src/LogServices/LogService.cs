@@ -18,6 +18,7 @@ namespace LogServices
         void Debug(LogItem item, [CallerFilePath] string sourceFile = null, [CallerMemberName] string sourceMember = null, [CallerLineNumber] int sourceLine = 0);
         void Debug(string messageTemplate, params object[] propertyValues);
         void Information(LogItem item, [CallerFilePath] string sourceFile = null, [CallerMemberName] string sourceMember = null, [CallerLineNumber] int sourceLine = 0);
+        void Information(string messageTemplate, params object[] propertyValues);
         void Warning(LogItem item, [CallerFilePath] string sourceFile = null, [CallerMemberName] string sourceMember = null, [CallerLineNumber] int sourceLine = 0);
         void Error(LogItem item, [CallerFilePath] string sourceFile = null, [CallerMemberName] string sourceMember = null, [CallerLineNumber] int sourceLine = 0);
         void Error(Exception exception, LogItem item, [CallerFilePath] string sourceFile = null, [CallerMemberName] string sourceMember = null, [CallerLineNumber] int sourceLine = 0);
@@ -64,6 +65,7 @@ namespace LogServices
         public void Debug(LogItem item, string sourceFile = null, string sourceMember = null, int sourceLine = 0) => Write(LogEventLevel.Debug, null, item, sourceFile, sourceMember, sourceLine);
         public void Debug(string messageTemplate, params object[] propertyValues) => logger.Debug(messageTemplate, propertyValues);
         public void Information(LogItem item, string sourceFile = null, string sourceMember = null, int sourceLine = 0) => Write(LogEventLevel.Information, null, item, sourceFile, sourceMember, sourceLine);
+        public void Information(string messageTemplate, params object[] propertyValues) => logger.Information(messageTemplate, propertyValues);
         public void Warning(LogItem item, string sourceFile = null, string sourceMember = null, int sourceLine = 0) => Write(LogEventLevel.Warning, null, item, sourceFile, sourceMember, sourceLine);
         public void Error(LogItem item, string sourceFile = null, string sourceMember = null, int sourceLine = 0) => Write(LogEventLevel.Error, null, item, sourceFile, sourceMember, sourceLine);
         public void Error(Exception exception, LogItem item, string sourceFile = null, string sourceMember = null, int sourceLine = 0) => Write(LogEventLevel.Error, exception, item, sourceFile, sourceMember, sourceLine);

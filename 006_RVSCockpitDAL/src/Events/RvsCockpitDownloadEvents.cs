@@ -54,7 +54,8 @@ namespace RVSCockpit.DAL.Events
         {
             Normal,
             Cancelled,
-            Exception
+            Exception,
+            Ok = Normal
         }
 
 

@@ -7,7 +7,6 @@
  * result data.
  */
 using LogServices;
-using RVSCockpit.Models.CockpitLogException;
 using System;
 using System.Collections.Generic;
 using System.IO;

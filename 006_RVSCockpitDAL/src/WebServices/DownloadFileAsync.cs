@@ -128,7 +128,7 @@ namespace RVSCockpit.DAL.WebServices
             this.RaiseCompletedEvent(this, workercompleted);
         }
 
-        private void Client_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
+        private void Client_DownloadProgressChanged(object sender, System.Net.DownloadProgressChangedEventArgs e)
         {
             if (this.Token.IsCancellationRequested)
             {

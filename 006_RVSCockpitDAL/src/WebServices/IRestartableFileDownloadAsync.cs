@@ -3,7 +3,6 @@
  * stopped with or without its partial data. Completed fires for every outcome, so handlers must
  * read the result from DownloadCompletedEventArgs rather than assume success.
  */
-using Infrastructure.WebServices;
 using System;
 
 namespace RVSCockpit.DAL.WebServices

@@ -14,7 +14,6 @@ using System.Threading;
 using CommonServiceLocator;
 using Infrastructure.FileServices;
 using Infrastructure.Services;
-using Infrastructure.Tools;
 using LogServices;
 using RVSCockpit.DAL.Events;
 using SettingsService.Interfaces;

@@ -1,0 +1,23 @@
+/*
+ * A status line message for the user: its kind and its text.
+ */
+using Prism.Events;
+
+namespace Infrastructure.Events
+{
+    public class SetMessageEvent : PubSubEvent<SetMessageEventArgs>
+    {
+    }
+
+    public class SetMessageEventArgs
+    {
+        public SetMessageEventArgs(InfoTypes type, string message)
+        {
+            Type = type;
+            Message = message;
+        }
+
+        public InfoTypes Type { get; set; }
+        public string Message { get; set; }
+    }
+}
