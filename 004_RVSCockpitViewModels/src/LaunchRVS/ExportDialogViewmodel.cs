@@ -13,6 +13,7 @@ namespace RVSCockpit.ViewModels.LaunchRVS
     using Destructurama.Attributed;
     using Infrastructure.Constants;
     using Infrastructure.DialogServices;
+    using Infrastructure.Events;
     using Infrastructure.FrameworkDialogs;
     using Infrastructure.Services;
     using LogServices;

@@ -748,7 +748,7 @@ namespace RVSCockpit.ViewModels.LaunchRVS
         }
       }, (Action<MessagePopupConfirmation>) (cb =>
       {
-        if (cb.ButtonClicked != ButtonPressed.OK)
+        if (cb.ButtonClicked != Buttons.Ok)
           return;
         // The name is kept before CurrentOwner is replaced, so the confirmation message can still
         // show who had the database.

@@ -10,6 +10,7 @@ namespace RVSCockpit.ViewModels.LaunchRVS
         [Description("Passwort und Benutzername verbergen")]
         Hidden ,
         [Description("Passwort im Klartext anzeigen")]
-        ShowInClear
+        ShowInClear,
+        Masked = Hidden
     }
 }

@@ -8,7 +8,6 @@ namespace RVSCockpit.ViewModels.ModalDialogs
     using Prism.Events;
     using Prism.Mvvm;
     using Prism.Regions;
-    using RVSCockpit.ViewModels.BasicRvs;
     using Infrastructure.DialogServices;
     using Infrastructure.Events;
 

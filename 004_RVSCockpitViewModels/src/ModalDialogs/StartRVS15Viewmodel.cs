@@ -18,7 +18,6 @@ namespace RVSCockpit.ViewModels.ModalDialogs
     using SettingsService.Interfaces;
 
     using RVSCockpit.DAL.Services;
-    using RVSCockpit.ViewModels.BasicRvs;
     using RVSCockpit.Models;
     using Infrastructure.Constants;
     using LogServices;

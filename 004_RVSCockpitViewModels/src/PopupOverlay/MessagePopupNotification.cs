@@ -23,9 +23,9 @@ namespace RVSCockpit.ViewModels.PopupOverlay
         {
         }
 
-        public MessagePopupNotification(InfoTypes type, string message)
+        public MessagePopupNotification(InfoTypes notificationType, string message)
         {
-            Message = new SetMessageEventArgs(type, message);
+            Message = new SetMessageEventArgs(notificationType, message);
             OKButton = ButtonInfo.OkButton("OK");
             // A new ButtonInfo starts with IsVisible false, so this Cancel button stays hidden.
             CancelButton = new ButtonInfo();

@@ -512,7 +512,7 @@ namespace RVSCockpit.ViewModels.RVSBackup
                 // An archive from another version is refused: the user is told and nothing else
                 // happens.
                 case Restore.ResultCode.SchemaDifference:
-                    MessageBoxService.Show("Die Sicherung stammt von einer anderen Version und kann nicht eingespielt werden.", "RVS Wiederherstellen");
+                    MessageBoxService.Show("Die Sicherung stammt von einer anderen Version und kann nicht eingespielt werden.", "RVS Wiederherstellen", MessageButton.OK);
                     return;
 
                 // Returns without any message from this method.

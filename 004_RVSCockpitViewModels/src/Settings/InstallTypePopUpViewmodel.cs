@@ -1,6 +1,5 @@
 using Infrastructure.DialogServices;
 using Infrastructure.Events;
-using Infrastructure.Logging;
 using LogServices;
 using Prism.Events;
 using Prism.Mvvm;

@@ -15,6 +15,7 @@ using System.IO;
 
 using RVSCockpit.DAL.Services;
 using RVSCockpit.Models.ReychsDescriptor;
+using RVSCockpit.Models.ReychsStammdaten;
 using RVSCockpit.ViewModels.LaunchRVS;
 using RVSCockpit.ViewModels.PopupOverlay;
 
@@ -55,7 +56,7 @@ namespace RVSCockpit.ViewModels.Settings
         /// view model is destructured into a log event.
         /// </summary>
         [NotLogged]
-        internal ILogService log;
+        internal ILogService log { get; set; }
 #pragma warning restore CS0169, CS0649
 
         /// <summary>
@@ -275,7 +276,7 @@ namespace RVSCockpit.ViewModels.Settings
                 callback: (MessagePopupConfirmation result) => {
                     // Only the OK ("Ja") button continues; cancel or closing the popup leaves
                     // settings untouched.
-                    if (result.ButtonClicked == MessagePopupButtonEnum.ButtonOk) {
+                    if (result.ButtonClicked == Buttons.Ok) {
 
                         if (rvs.HasCredentialsStored) {
                             // Removes the stored password only when the row is flagged as having

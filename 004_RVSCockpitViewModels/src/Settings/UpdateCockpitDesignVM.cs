@@ -14,7 +14,6 @@ using Infrastructure.Events;
 using Infrastructure.FileServices;
 using Infrastructure.Services;
 using Infrastructure.Constants;
-using Infrastructure.Logging;
 using RVSCockpit.ViewModels.Properties;
 
 namespace RVSCockpit.ViewModels.Settings

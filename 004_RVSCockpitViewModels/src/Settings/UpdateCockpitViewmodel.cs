@@ -13,7 +13,6 @@ using System.Diagnostics;
 using System.Threading;
 using System.Windows.Threading;
 using Infrastructure.Constants;
-using Infrastructure.Logging;
 using RVSCockpit.DAL.Events;
 using RVSCockpit.Models.CockpitVersion;
 using RVSCockpit.ViewModels.Properties;

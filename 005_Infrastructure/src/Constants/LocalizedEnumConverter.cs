@@ -19,7 +19,7 @@ namespace Infrastructure.Constants
         [TypeConverter(typeof(LocalizedEnumConverter))]
         public enum UpdateImportance
         {
-            Recommended, Mandatory
+            Recommended, Mandatory, NoUpdateAvailable
         }
     }
 }

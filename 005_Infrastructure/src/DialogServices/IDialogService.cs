@@ -23,7 +23,7 @@ namespace Infrastructure.DialogServices
         /// The new() constraints let an implementation create either type itself; T2 is the
         /// confirmation type passed to the callback.
         /// </summary>
-        void ShowPopup<T, T2>(string viewname, T notification, Action<T2> callback) where T : IDialogNotification, new() where T2 : IDialogConfirmation, new();
+        void ShowPopup<T, T2>(string view, T notification, Action<T2> callback) where T : IDialogNotification, new() where T2 : IDialogConfirmation, new();
         void ShowPopup(string viewname);
     }
     

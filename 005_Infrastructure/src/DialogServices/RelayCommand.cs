@@ -46,4 +46,34 @@ namespace Infrastructure.DialogServices
         }
 
     }
+
+    /// <summary>
+    /// The same for a command whose parameter is passed to the action and to the predicate.
+    /// </summary>
+    [System.Diagnostics.DebuggerStepThrough]
+    public class RelayCommand<T> : RelayCommandBase
+    {
+        public RelayCommand(Action<T> executeMethode)
+            : this(executeMethode, o => true)
+        { }
+
+        public RelayCommand(
+            Action<T> executeMethode,
+            Func<T, bool> canExecuteMethode)
+            : base(o => executeMethode((T)o),
+               o => canExecuteMethode((T)o),
+               $"{executeMethode.Method.DeclaringType.Name}.{executeMethode.Method.Name}")
+        {
+        }
+
+        public virtual bool CanExecute(T parameter)
+        {
+            return base.CanExecute(parameter);
+        }
+
+        public virtual Task Execute(T parameter)
+        {
+            return base.Execute(parameter);
+        }
+    }
 }

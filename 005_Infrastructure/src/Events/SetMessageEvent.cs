@@ -17,7 +17,14 @@ namespace Infrastructure.Events
             Message = message;
         }
 
+        public SetMessageEventArgs(InfoTypes type, string message, bool doNotLog)
+            : this(type, message)
+        {
+            LogMessage = !doNotLog;
+        }
+
         public InfoTypes Type { get; set; }
         public string Message { get; set; }
+        public bool LogMessage { get; set; }
     }
 }

@@ -48,8 +48,18 @@ namespace Infrastructure.FileServices
             foreach (var d in Directory.GetDirectories(path)) Directory.Delete(d, true);
         }
 
-        /// <summary>Whether a process of that program (for example "rvs17.exe") is running.</summary>
-        public static bool IsProcessOpen(string exeName) =>
-            Process.GetProcessesByName(Path.GetFileNameWithoutExtension(exeName)).Any();
+        /// <summary>
+        /// Whether a process of that program (for example "rvs17.exe") is running; with kill, the
+        /// running ones are ended. The given log notes what was found.
+        /// </summary>
+        public static bool IsProcessOpen(string exeName, bool kill = false, LogServices.ILogService log = null)
+        {
+            var processes = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(exeName));
+            log?.Information(LogServices.LogItem.Create("{exeName} running: {count}", exeName, processes.Length));
+            if (kill)
+                foreach (var process in processes)
+                    process.Kill();
+            return processes.Any();
+        }
     }
 }

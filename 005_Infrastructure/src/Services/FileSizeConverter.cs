@@ -15,7 +15,7 @@ namespace Infrastructure.Services
             return megabytes * 1024L * 1024L;
         }
 
-        public static string Format(long bytes)
+        public static string Format(double bytes)
         {
             return Format("2:fs", bytes, null);
         }

@@ -41,6 +41,11 @@ namespace XmlServices
             }
         }
 
+        public void Save(string filename)
+        {
+            File.WriteAllText(filename, ToXmlString(), Encoding.UTF8);
+        }
+
         private class Utf8StringWriter : StringWriter
         {
             public override Encoding Encoding => Encoding.UTF8;

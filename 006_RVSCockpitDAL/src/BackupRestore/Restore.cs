@@ -34,7 +34,8 @@ namespace RVSCockpit.DAL.BackupRestore
             OK,
             GuidMismatch,
             BackupFileNotFound,
-            InvalidVersion
+            InvalidVersion,
+            ValidationOk = OK, UserAbortion = GuidMismatch, WrongDrive = BackupFileNotFound, SchemaDifference = InvalidVersion
         };
 
         /// <summary>

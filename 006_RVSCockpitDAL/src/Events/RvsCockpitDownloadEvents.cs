@@ -55,7 +55,7 @@ namespace RVSCockpit.DAL.Events
             Normal,
             Cancelled,
             Exception,
-            Ok = Normal
+            Ok = Normal, Fertig = Normal, Sucess = Normal, Error = Exception
         }
 
 

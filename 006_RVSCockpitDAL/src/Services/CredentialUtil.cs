@@ -149,13 +149,13 @@ namespace RVSCockpit.DAL.Services
     /// </summary>
     public static class CredentialUtilHelper
     {
-        public static bool HasCredentialsSaved(RVSInstance instance, [CallerFilePath] string sourceFile = null, [CallerMemberName] string sourceMember = null, [CallerLineNumber] int sourceLine = 0)
+        public static bool HasCredentialsSaved(this RVSInstance instance, [CallerFilePath] string sourceFile = null, [CallerMemberName] string sourceMember = null, [CallerLineNumber] int sourceLine = 0)
         {
             if (instance == null)
                 return false;
             return CredentialUtil.HasCredentialsSaved(instance, sourceFile, sourceMember, sourceLine);
         }
-        public static CockpitCredentials GetCredential(RVSInstance instance, [CallerFilePath] string sourceFile = null, [CallerMemberName] string sourceMember = null, [CallerLineNumber] int sourceLine = 0)
+        public static CockpitCredentials GetCredential(this RVSInstance instance, [CallerFilePath] string sourceFile = null, [CallerMemberName] string sourceMember = null, [CallerLineNumber] int sourceLine = 0)
         {
             if (instance == null)
                 return null;

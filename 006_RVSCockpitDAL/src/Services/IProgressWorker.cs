@@ -19,9 +19,13 @@ namespace RVSCockpit.DAL.Services
         Failed,
         InvalidPassword,
         /// <summary>
-        /// InProgress is pinned to 9, leaving 5 to 8 unassigned.
+        /// InProgress is pinned to 9; Exception is 5.
         /// </summary>
         InProgress = 9,
+        Exception = 5,
+        Sucess = Finished, OK = Finished, Completed = Finished, Commit = Finished,
+        Cancel = Cancelled, Canceled = Cancelled, Closed = Cancelled,
+        Error = Failed, Erroneous = Failed,
     };
 
     /// <summary>

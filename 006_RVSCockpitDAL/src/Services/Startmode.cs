@@ -8,5 +8,6 @@ namespace RVSCockpit.DAL.Services
         Error,
         RVS15,
         Probierstube,
+        Produktion = RVS15,
     }
 }

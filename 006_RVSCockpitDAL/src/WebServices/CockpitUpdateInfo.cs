@@ -19,7 +19,14 @@ namespace RVSCockpit.DAL.WebServices
             PartDownloadPending = 2,
             DownloadRequired = 3,
             NoInternet = 9,
-            UnkownState = 99
+            UnkownState = 99,
+            NoUpdateChecked = 5,
+            NoUpdateAvailable = NothingToDo,
+            ReadyToInstall = InstallationRequired, MANDATORY = InstallationRequired,
+            ParitialDownload = PartDownloadPending, FEATURE = PartDownloadPending,
+            PartialDownloadCorrupt = DownloadRequired, OPTIONAL = DownloadRequired,
+            ErrorRetrievingInfo = NoInternet,
+            Undefined = UnkownState, ERROR_DATA_MISSING = UnkownState
         }
 
 
