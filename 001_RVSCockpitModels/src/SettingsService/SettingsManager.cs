@@ -88,7 +88,7 @@ namespace SettingsService
         public void Save()
         {
             Directory.CreateDirectory(registry.BasePath);
-            File.WriteAllText(SettingsFilename, GetXmlString(this));
+            Save(SettingsFilename);
             if (ServiceLocator.IsLocationProviderSet)
                 ServiceLocator.Current.GetInstance<IEventAggregator>().GetEvent<SettingsUpdatedEvent>().Publish(new SettingsUpdatedEventArgs(this));
         }

@@ -65,15 +65,5 @@ namespace Infrastructure.DialogServices
                $"{executeMethode.Method.DeclaringType.Name}.{executeMethode.Method.Name}")
         {
         }
-
-        public virtual bool CanExecute(T parameter)
-        {
-            return base.CanExecute(parameter);
-        }
-
-        public virtual Task Execute(T parameter)
-        {
-            return base.Execute(parameter);
-        }
     }
 }

@@ -43,7 +43,7 @@ namespace XmlServices
 
         public void Save(string filename)
         {
-            File.WriteAllText(filename, ToXmlString(), Encoding.UTF8);
+            File.WriteAllText(filename, ToXmlString());
         }
 
         private class Utf8StringWriter : StringWriter
