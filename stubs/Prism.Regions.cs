@@ -1,16 +1,19 @@
 // Stand-in for Prism's region navigation (Prism is not served by the package registries here):
 // named regions declared in XAML, views registered by name, RequestNavigate, activation and
-// the navigation callbacks on views and their view models.
+// the navigation callbacks on views and their view models; and the view model locator that gives a
+// view its view model.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Markup;
 using CommonServiceLocator;
 
 [assembly: XmlnsDefinition("http://prismlibrary.com/", "Prism.Regions")]
+[assembly: XmlnsDefinition("http://prismlibrary.com/", "Prism.Mvvm")]
 
 namespace Prism.Regions
 {
@@ -61,7 +64,8 @@ namespace Prism.Regions
 
     /// <summary>
     /// A region shows its active views in its host: a ContentControl shows one at a time, an
-    /// ItemsControl lists them ordered by ViewSortHint. A region without host only keeps its views.
+    /// ItemsControl lists them ordered by ViewSortHint, a Selector (a TabControl) lists all views and
+    /// selects the one active view. A region without host only keeps its views.
     /// </summary>
     public class Region : IRegion
     {
@@ -75,6 +79,7 @@ namespace Prism.Regions
             Name = name;
             this.host = host;
             isList = host != null && HostUpdater.IsList(host);
+            if (host != null) HostUpdater.OnSelected(host, Activate);
         }
 
         public string Name { get; }
@@ -87,6 +92,7 @@ namespace Prism.Regions
             views.Add(view);
             views.Sort((a, b) => string.CompareOrdinal(Hint(a), Hint(b)));
             if (isList) Activate(view);
+            else UpdateHost();
         }
 
         public void Activate(object view)
@@ -114,7 +120,7 @@ namespace Prism.Regions
 
         private void UpdateHost()
         {
-            if (host != null) HostUpdater.Update(host, views.Where(active.Contains).ToList());
+            if (host != null) HostUpdater.Update(host, views.ToList(), views.Where(active.Contains).ToList());
         }
 
         private static void SetActive(object view, bool isActive)
@@ -126,16 +132,31 @@ namespace Prism.Regions
     /// <summary>Kept apart so that regions without host never load WPF's controls.</summary>
     internal static class HostUpdater
     {
-        public static bool IsList(object host) => host is ItemsControl && !(host is ContentControl);
+        [ThreadStatic] private static bool updating;
 
-        public static void Update(object host, List<object> shown)
+        public static bool IsList(object host) => host is ItemsControl && !(host is ContentControl) && !(host is Selector);
+
+        /// <summary>A tab the user selects becomes the region's active view.</summary>
+        public static void OnSelected(object host, Action<object> activate)
         {
-            if (host is ContentControl cc) cc.Content = shown.FirstOrDefault();
-            else if (host is ItemsControl ic)
+            if (host is Selector s)
+                s.SelectionChanged += (o, e) => { if (!updating && e.OriginalSource == s && s.SelectedItem != null) activate(s.SelectedItem); };
+        }
+
+        public static void Update(object host, List<object> all, List<object> shown)
+        {
+            updating = true;
+            try
             {
-                ic.Items.Clear();
-                foreach (var v in shown) ic.Items.Add(v);
+                if (host is ContentControl cc) cc.Content = shown.FirstOrDefault();
+                else if (host is ItemsControl ic)
+                {
+                    ic.Items.Clear();
+                    foreach (var v in host is Selector ? all : shown) ic.Items.Add(v);
+                    if (host is Selector s) s.SelectedItem = shown.FirstOrDefault();
+                }
             }
+            finally { updating = false; }
         }
     }
 
@@ -232,6 +253,40 @@ namespace Prism.Regions
             yield return view;
             var model = view.GetType().GetProperty("DataContext")?.GetValue(view);
             if (model != null && model != view) yield return model;
+        }
+    }
+}
+
+namespace Prism.Mvvm
+{
+    /// <summary>Finds the view model type of a view and creates it through the service locator.</summary>
+    public static class ViewModelLocationProvider
+    {
+        private static Func<Type, Type> viewModelType = view =>
+            Type.GetType(view.FullName.Replace(".Views.", ".ViewModels.") + (view.Name.EndsWith("View") ? "Model" : "ViewModel") + ", " + view.Assembly.FullName);
+
+        public static void SetDefaultViewTypeToViewModelTypeResolver(Func<Type, Type> resolver) => viewModelType = resolver;
+
+        public static void AutoWireViewModelChanged(object view, Action<object, object> setDataContext)
+        {
+            var type = viewModelType(view.GetType());
+            if (type != null) setDataContext(view, ServiceLocator.Current.GetInstance(type));
+        }
+    }
+
+    /// <summary>AutoWireViewModel="True" in a view's XAML sets its DataContext to its view model.</summary>
+    public static class ViewModelLocator
+    {
+        public static readonly DependencyProperty AutoWireViewModelProperty = DependencyProperty.RegisterAttached(
+            "AutoWireViewModel", typeof(bool), typeof(ViewModelLocator), new PropertyMetadata(false, OnAutoWireChanged));
+
+        public static bool GetAutoWireViewModel(DependencyObject obj) => (bool)obj.GetValue(AutoWireViewModelProperty);
+        public static void SetAutoWireViewModel(DependencyObject obj, bool value) => obj.SetValue(AutoWireViewModelProperty, value);
+
+        private static void OnAutoWireChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            if ((bool)e.NewValue && ServiceLocator.IsLocationProviderSet)
+                ViewModelLocationProvider.AutoWireViewModelChanged(d, (view, model) => ((FrameworkElement)view).DataContext = model);
         }
     }
 }
