@@ -1,17 +1,31 @@
 /*
- * Joins the parts as the bootstrapper does: a Unity container with the log, a registry that points
- * at a fresh temporary folder, the settings and the event aggregator, set as the service locator.
+ * Joins the parts as the bootstrapper and its modules do: a Unity container with the log, a registry
+ * that points at a fresh temporary folder, the settings, the event aggregator, the dialog and
+ * process services, the downloads behind the log interceptor, set as the service locator. Only the
+ * views stay out, since WPF does not run here.
  */
 using CommonServiceLocator;
+using Infrastructure.DialogServices;
+using Infrastructure.DialogServices.Wpf;
+using Infrastructure.FrameworkDialogs;
+using Infrastructure.ProcessServices;
 using LogServices;
 using Prism.Events;
 using Prism.Unity;
+using RVSCockpit.Models.RVS15Version;
+using RVSCockpit.DAL.Services;
+using RVSCockpit.DAL.WebServices;
+using RVSCockpit.Models.CockpitVersion;
 using RVSCockpit.Models.ReychsStammdaten;
 using SettingsService;
 using SettingsService.Interfaces;
 using System;
 using System.IO;
 using Unity;
+using Unity.Interception;
+using Unity.Interception.ContainerIntegration;
+using Unity.Interception.Interceptors.InstanceInterceptors.InterfaceInterception;
+using Unity.Lifetime;
 
 namespace RVSCockpit.Tests
 {
@@ -29,9 +43,22 @@ namespace RVSCockpit.Tests
             Settings = new SettingsManager(Registry);
             Settings.Reych = new Reych(Guid.NewGuid(), 42, "Testreych", installationType, Guid.NewGuid(), "PC1", "Rt Tester");
             Container.RegisterInstance<ISettingsManager>(Settings);
-            Container.RegisterType<RVSCockpit.DAL.Services.IUnZipWrapper, RVSCockpit.DAL.Services.UnZipWrapper>();
-            ServiceLocator.SetLocatorProvider(() => new UnityServiceLocatorAdapter(Container));
+            Container.AddNewExtension<Interception>();
+            Container.RegisterType<IUnZipWrapper, UnZipWrapper>(new Interceptor<InterfaceInterceptor>(), new InterceptionBehavior<LogInterceptor>());
+            Container.RegisterType<IDownloadFileSync, DownloadFileSync>(new Interceptor<InterfaceInterceptor>(), new InterceptionBehavior<LogInterceptor>());
+            Container.RegisterType<IDownloadRvs<VersionInfo>, DownloadRvsCockpit>(new Interceptor<InterfaceInterceptor>(), new InterceptionBehavior<LogInterceptor>());
+            Container.RegisterType<IDownloadRvs<DbUpdateInfo>, DownloadRvs15Update>(new Interceptor<InterfaceInterceptor>(), new InterceptionBehavior<LogInterceptor>());
+            Container.RegisterType<IDialogService, DialogService>(new ContainerControlledLifetimeManager());
+            Container.RegisterType<IOpenFileDialog, FileDialogOptions>();
+            Container.RegisterType<ISaveFileDialog, FileDialogOptions>();
+            Container.RegisterType<IFolderBrowserDialog, FolderBrowserOptions>();
+            Container.RegisterType<IProcessHelper, ProcessHelper>();
+            Container.RegisterInstance(new VersionInfo(), new ContainerControlledLifetimeManager());
+            Activate();
         }
+
+        /// <summary>Makes this environment the one that static lookups through the service locator see.</summary>
+        public void Activate() => ServiceLocator.SetLocatorProvider(() => new UnityServiceLocatorAdapter(Container));
 
         public string BasePath { get; }
         public RegistryService Registry { get; }

@@ -1,0 +1,157 @@
+using Ionic.Zip;
+using LogServices;
+using RVSCockpit.DAL.Services;
+using RVSCockpit.DAL.UpdateRVS;
+using RVSCockpit.DAL.WebServices;
+using RVSCockpit.Models.CockpitVersion;
+using RVSCockpit.Models.RVS15Version;
+using SettingsService;
+using System;
+using System.IO;
+using System.Threading;
+using Unity;
+using Xunit;
+
+namespace RVSCockpit.Tests
+{
+    /// <summary>
+    /// The start's update checks, the cockpit's self-update and the database update, against a local
+    /// update server. DbUpdateInfoServices keeps the services it first finds for the whole process,
+    /// as the program does, so these tests share one environment.
+    /// </summary>
+    public class UpdateServerTests
+    {
+        private static readonly TestEnvironment env = new TestEnvironment(InstallationTypeEnum.RVSAussenstelle);
+        private static readonly LocalHttpServer server = new LocalHttpServer(Path.Combine(env.BasePath, "server"));
+
+        public UpdateServerTests()
+        {
+            env.Activate();
+            env.Settings.ProductionServer = server.BaseUrl;
+            env.Settings.TestServer = server.BaseUrl + "/test";
+            env.Settings.SetUpdateSource("Production");
+            foreach (var file in Directory.GetFiles(env.Registry.RVSPath)) File.Delete(file);
+        }
+
+        private static string Serve(string relativePath, string content)
+        {
+            var file = Path.Combine(server.Root, relativePath);
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, content);
+            return server.BaseUrl + "/" + relativePath;
+        }
+
+        private static VersionInfo NewCockpitVersion(string setupUrl) =>
+            new VersionInfo { NextVersion = new VersionInfoNextVersion { Value = "99.0.0.0", UpgradeUrl = setupUrl } };
+
+        [Fact]
+        public void StartWithTestSourceReadsCockpitAndDatabaseInformationFromTheTestServer()
+        {
+            var versionXml = NewCockpitVersion(server.BaseUrl + "/cockpit/Setup.msi").ToXmlString();
+            Serve("test/cockpit/VersionAussenstelle.xml", versionXml);
+            Serve("test/rvs/RvsUpdate_Uhuversum.xml", new RvsUpdateInfo(new RvsVersion(new Version(7, 3, 0))) { DownloadUrlToDb = server.BaseUrl + "/test/rvs" }.ToXmlString());
+
+            env.Settings.SetUpdateSource("test");
+            var versionInfo = CockpitUpdateInfo.GetUpdateInfo(env.Registry.InstallationType, env.Settings.UpgradeBaseUri);
+            var dbInfo = DbUpdateInfoServices.GetUpdateInfo();
+
+            Assert.Equal(VersionInfo.VersionInfoStatus.OK, versionInfo.StatusCode);
+            Assert.Equal(server.BaseUrl + "/test/cockpit/Setup.msi", versionInfo.NextVersion.UpgradeUrl);
+            Assert.Equal(CockpitUpdateInfo.InstallationStatus.DownloadRequired, CockpitUpdateInfo.GetInstallationStatus(versionInfo));
+            Assert.Equal(DbUpdateInfo.DbUpdateActionEnum.CompleteUpdate, dbInfo.RequiredAction);
+            Assert.Equal(server.BaseUrl + "/test/rvs/RvsDb_Uhuversum.zip", dbInfo.DownloadUrl);
+            Assert.Equal(new Version(7, 3, 0), dbInfo.RemoteVersion.Version);
+        }
+
+        [Fact]
+        public void UnreachableUpdateServerLeavesNothingToDownload()
+        {
+            env.Settings.ProductionServer = "http://localhost:1";
+            File.Delete(Path.Combine(Path.GetTempPath(), "VersionAussenstelle.xml"));
+
+            var versionInfo = CockpitUpdateInfo.GetUpdateInfo(env.Registry.InstallationType, env.Settings.UpgradeBaseUri);
+            var dbInfo = DbUpdateInfoServices.GetUpdateInfo();
+
+            Assert.Equal(VersionInfo.VersionInfoStatus.Failed, versionInfo.StatusCode);
+            Assert.Equal(CockpitUpdateInfo.InstallationStatus.NothingToDo, CockpitUpdateInfo.GetInstallationStatus(versionInfo));
+            Assert.Equal(DbUpdateInfo.DbDownloadStrategyEnum.NoDownload, dbInfo.DownloadStrategy);
+        }
+
+        [Fact]
+        public void CockpitUpdateDownloadContinuesAPartialDownloadAndIsThenReadyToInstall()
+        {
+            var setup = new string('x', 100000);
+            var versionInfo = NewCockpitVersion(Serve("cockpit/Setup.msi", setup));
+            versionInfo.StatusCode = VersionInfo.VersionInfoStatus.OK;
+            var download = env.Container.Resolve<IDownloadRvs<VersionInfo>>();
+            var target = download.GetDownloadFilename(versionInfo);
+            Directory.CreateDirectory(Path.GetDirectoryName(target));
+            File.WriteAllText(RestartableFileDownloadAsync.GetPathPartFileName(target), setup.Substring(0, 40000));
+            Assert.Equal(CockpitUpdateInfo.InstallationStatus.PartDownloadPending, CockpitUpdateInfo.GetInstallationStatus(versionInfo));
+
+            download.DownloadFile(CancellationToken.None, versionInfo);
+
+            Assert.Equal(setup, File.ReadAllText(target));
+            Assert.Equal(CockpitUpdateInfo.InstallationStatus.InstallationRequired, CockpitUpdateInfo.GetInstallationStatus(versionInfo));
+        }
+
+        /// <summary>Installed 7.2.3 with its database; the server offers 7.3.0, zipped with the password the update view model uses.</summary>
+        private static DbUpdateInfo OfferDatabaseUpdate(Func<string, string> hashOf)
+        {
+            File.WriteAllText(env.Settings.RvsDbFullPath, "old database");
+            new RvsVersion(new Version(7, 2, 3)).SaveAsCsv(env.Registry.RVSPath);
+            var staging = Directory.CreateDirectory(Path.Combine(env.BasePath, "staging", Guid.NewGuid().ToString("N"))).FullName;
+            var db = Path.Combine(staging, "rvs.fmpur");
+            File.WriteAllText(db, "new database");
+            var info = new RvsUpdateInfo(new RvsVersion(new Version(7, 3, 0))) { DownloadUrlToDb = server.BaseUrl + "/rvs", RvsFileHash = hashOf(db) };
+            info.Save(Path.Combine(staging, "RvsUpdate_Uhuversum.xml"));
+            Serve("rvs/RvsUpdate_Uhuversum.xml", info.ToXmlString());
+            using (var zip = new ZipFile { Password = "<update-password>" })
+            {
+                zip.AddFile(db, "");
+                zip.AddFile(Path.Combine(staging, "RvsUpdate_Uhuversum.xml"), "");
+                zip.Save(Path.Combine(server.Root, "rvs", "RvsDb_Uhuversum.zip"));
+            }
+            return DbUpdateInfoServices.GetUpdateInfo();
+        }
+
+        private static WorkerCompletedResult DownloadAndInstall(DbUpdateInfo dbInfo)
+        {
+            env.Container.Resolve<IDownloadRvs<DbUpdateInfo>>().DownloadFile(CancellationToken.None, dbInfo);
+            Assert.True(File.Exists(dbInfo.FnZipDownloaded));
+            return env.Container.Resolve<UpdateRVS15FromLocal>().Run(CancellationToken.None, new UpdateRVS15LocalArgs
+            {
+                UpdateZipFilename = dbInfo.FnZipDownloaded,
+                Password = "<update-password>",
+                DbUpdateInfo = dbInfo,
+                Reychsnummer = env.Settings.Reych.Reychsnummer
+            });
+        }
+
+        [Fact]
+        public void DatabaseUpdateIsDownloadedCheckedAndInstalled()
+        {
+            var dbInfo = OfferDatabaseUpdate(db => (string)env.Container.Resolve<FileHash>().Run(CancellationToken.None, new FileHashArg { FileToHash = db }).Payload);
+            Assert.Equal(DbUpdateInfo.DbUpdateActionEnum.MINOR_UPDATE, dbInfo.RequiredAction);
+            Assert.Equal(RvsUpdate.UpdateStrategy.ProgramLocalUpdateOnly, dbInfo.RemoteVersion.RvsUpdateStrategy);
+
+            var result = DownloadAndInstall(dbInfo);
+
+            Assert.Equal(CompletedState.Finished, result.State);
+            Assert.Equal("new database", File.ReadAllText(env.Settings.RvsDbFullPath));
+            Assert.Equal("old database", File.ReadAllText(env.Settings.RvsAltFullPath));
+            Assert.Equal(new Version(7, 3, 0), RvsUpdate.ReadFromCsv(env.Registry.RVSPath).Version);
+        }
+
+        [Fact]
+        public void DatabaseUpdateWithWrongHashIsRefused()
+        {
+            var dbInfo = OfferDatabaseUpdate(db => "not the hash");
+
+            var result = DownloadAndInstall(dbInfo);
+
+            Assert.Equal(CompletedState.Failed, result.State);
+            Assert.Equal("old database", File.ReadAllText(env.Settings.RvsDbFullPath));
+        }
+    }
+}
