@@ -1,0 +1,103 @@
+using Infrastructure.DialogServices;
+using Infrastructure.Events;
+using LogServices;
+using Prism.Events;
+using RVSCockpit.DAL.ImportExportDAL;
+using RVSCockpit.DAL.Services;
+using RVSCockpit.ViewModels.LaunchRVS;
+using System;
+using System.IO;
+using System.Threading;
+using Unity;
+using Xunit;
+
+namespace RVSCockpit.Tests
+{
+    /// <summary>
+    /// Hand-over from the central installation to a branch office and take-over there, through the
+    /// workers with the arguments the start screen's commands give them.
+    /// </summary>
+    public class HandOverTests
+    {
+        private readonly TestEnvironment central = new TestEnvironment(InstallationTypeEnum.ZentraleRVS);
+        private readonly TestEnvironment branch = new TestEnvironment(InstallationTypeEnum.Aussenstelle);
+        private readonly string zip;
+
+        public HandOverTests()
+        {
+            zip = Path.Combine(central.BasePath, "handover", "rvs.zip");
+            Directory.CreateDirectory(Path.GetDirectoryName(zip));
+            File.WriteAllText(central.Settings.RvsDbFullPath, "central database");
+            File.WriteAllText(branch.Settings.RvsDbFullPath, "branch database");
+            central.Settings.CurrentDbOwnerGuid = central.Settings.Reych.MyInstance.InstanceGuid;
+            central.Settings.Reych.AddRVS(branch.Settings.Reych.MyInstance);
+        }
+
+        private WorkerCompletedResult Export(TestEnvironment from, TestEnvironment to)
+        {
+            from.Activate();
+            return from.Container.Resolve<ExportRVS15>().Run(CancellationToken.None, new ExportRVS15Args
+            {
+                Password = "geheim123",
+                Comment = "Weitergabe",
+                DestinationFileName = zip,
+                DestinationInstance = to.Settings.Reych.MyInstance
+            });
+        }
+
+        private WorkerCompletedResult Import(string password)
+        {
+            branch.Activate();
+            return branch.Container.Resolve<ImportRVS15>().Run(CancellationToken.None, new ImportRVS15Arg
+            {
+                Password = password,
+                ImportZipFilename = zip,
+                SourceInstance = central.Settings.Reych.MyInstance
+            });
+        }
+
+        [Fact]
+        public void HandedOverDatabaseIsTakenOverWithItsPassword()
+        {
+            Assert.Equal(CompletedState.Finished, Export(central, branch).State);
+            Assert.False(central.Settings.DoIHaveDbOwnership());
+            Assert.Equal(branch.Settings.Reych.MyInstance.InstanceGuid, ImportRVS15.ExtractExportIdFromZip(zip, "geheim123").ExportTargetGuid);
+
+            Assert.Equal(CompletedState.Finished, Import("geheim123").State);
+
+            Assert.Equal("central database", File.ReadAllText(branch.Settings.RvsDbFullPath));
+            Assert.True(branch.Settings.DoIHaveDbOwnership());
+        }
+
+        [Fact]
+        public void TakeOverWithWrongPasswordKeepsTheBranchDatabase()
+        {
+            Export(central, branch);
+
+            Assert.Null(ImportRVS15.ExtractExportIdFromZip(zip, "falsch"));
+            Assert.NotEqual(CompletedState.Finished, Import("falsch").State);
+
+            Assert.Equal("branch database", File.ReadAllText(branch.Settings.RvsDbFullPath));
+            Assert.False(branch.Settings.DoIHaveDbOwnership());
+        }
+
+        [Fact]
+        public void BranchResetsItsHandOverAndHoldsTheDatabaseAgain()
+        {
+            branch.Settings.CurrentDbOwnerGuid = branch.Settings.Reych.MyInstance.InstanceGuid;
+            branch.Settings.Reych.AddRVS(central.Settings.Reych.MyInstance);
+            Assert.Equal(CompletedState.Finished, Export(branch, central).State);
+            branch.Container.RegisterInstance<IDialogService>(new PopupAnswer(branch.Container));
+            var launch = branch.Container.Resolve<LaunchRVSViewmodel>();
+            string message = null;
+            branch.Container.Resolve<IEventAggregator>().GetEvent<SetMessageEvent>().Subscribe(m => message = m.Message);
+            Assert.True(launch.IsDbExportResetEnabled);
+
+            launch.ResetExportCommand.Execute().Wait();
+
+            Assert.True(branch.Settings.DoIHaveDbOwnership());
+            Assert.Equal(DateTime.MinValue, branch.Settings.ExportTimestamp);
+            Assert.Equal("Weitergabe an Rt Tester zurückgesetzt.", message);
+        }
+    }
+}
