@@ -1,9 +1,12 @@
 using RVSCockpit.DAL.BackupRestore;
 using RVSCockpit.DAL.Services;
+using RVSCockpit.ViewModels.RVSBackup;
 using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Windows.Input;
+using Unity;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -46,6 +49,28 @@ namespace RVSCockpit.Tests
             Assert.Equal(CompletedState.Failed, result.State);
             Assert.Empty(Directory.GetFiles(target));
             Assert.Null(env.Settings.LastBackup);
+        }
+    
+        [Fact]
+        public void BackupListIsSortedByNameAndABackupIsDeleted()
+        {
+            var env = new TestEnvironment();
+            File.WriteAllText(env.Settings.RvsDbFullPath, "database");
+            File.WriteAllText(env.Settings.RvsAltFullPath, "previous database");
+            var target = Directory.CreateDirectory(Path.Combine(env.BasePath, "usb")).FullName;
+            new Backup().Run(CancellationToken.None, new BackupArg { PathToBackup = target });
+            var first = Path.GetFileName(Directory.GetFiles(target).Single());
+            File.Copy(Path.Combine(target, first), Path.Combine(target, "rvs-20000101000000.zip"));
+            env.Settings.PathToBackup = target;
+            var screen = env.Container.Resolve<BackupRestoreViewmodel>();
+            Assert.Equal(new[] { first, "rvs-20000101000000.zip" }, screen.BackupItemList.Select(b => b.Filename));
+
+            ((ICommand)screen.SortCommand).Execute(screen.SortName);
+            Assert.Equal("rvs-20000101000000.zip", screen.BackupItemList.First().Filename);
+
+            ((ICommand)screen.DeleteCommand).Execute(screen.BackupItemList.First());
+            Assert.Equal(first, Assert.Single(screen.BackupItemList).Filename);
+            Assert.False(File.Exists(Path.Combine(target, "rvs-20000101000000.zip")));
         }
     }
 }

@@ -1,11 +1,14 @@
 /*
- * The popups' WPF views don't run here: this dialog service shows a popup the way the program's
- * does, minus the views, by activating the popup's own view model and pressing its OK button.
+ * The dialogs' WPF views don't run here: this dialog service shows a popup the way the program's
+ * does, minus the views, by activating the popup's own view model (XView has XViewmodel) and
+ * letting the test press its buttons; a file dialog answers with the next file the test picks.
  */
 using Infrastructure.DialogServices;
 using Infrastructure.FrameworkDialogs;
 using RVSCockpit.ViewModels.PopupOverlay;
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Unity;
 
 namespace RVSCockpit.Tests
@@ -15,16 +18,26 @@ namespace RVSCockpit.Tests
         private readonly IUnityContainer container;
         public PopupAnswer(IUnityContainer container) { this.container = container; }
 
+        public Action<object> Answer { get; set; } = popup => ((MessagePopupViewmodel)popup).OKCommand.Execute();
+        public Queue<string> PickedFiles { get; } = new Queue<string>();
+
         public void ShowPopup<T, T2>(string view, T notification, Action<T2> callback) where T : IDialogNotification, new() where T2 : IDialogConfirmation, new()
         {
-            var popup = container.Resolve<MessagePopupViewmodel>();
+            var popup = (IDialogAware)container.Resolve(typeof(MessagePopupViewmodel).Assembly.GetTypes().First(t => t.Name == view + "model"));
             popup.FinishDialog = result => callback((T2)result);
             popup.OnActivate(notification);
-            popup.OKCommand.Execute();
+            Answer(popup);
         }
 
-        public bool? ShowOpenFileDialog(IOpenFileDialog openFileDialog) => throw new NotSupportedException();
-        public bool? ShowSaveFileDialog(ISaveFileDialog saveFileDialog) => throw new NotSupportedException();
+        public bool? ShowOpenFileDialog(IOpenFileDialog openFileDialog) => Pick(openFileDialog);
+        public bool? ShowSaveFileDialog(ISaveFileDialog saveFileDialog) => Pick(saveFileDialog);
+
+        private bool Pick(IFileDialog dialog)
+        {
+            dialog.FileName = PickedFiles.Dequeue();
+            return true;
+        }
+
         public DialogResult ShowFolderBrowserDialog(IFolderBrowserDialog folderBrowserDialog) => throw new NotSupportedException();
         public void ShowPopup(string viewname, IDialogNotification notification) => throw new NotSupportedException();
         public void ShowPopup(string viewname) => throw new NotSupportedException();

@@ -2,7 +2,6 @@ using LogServices;
 using RVSCockpit.Models.ReychsDescriptor;
 using RVSCockpit.Models.ReychsStammdaten;
 using System;
-using System.IO;
 using Xunit;
 
 namespace RVSCockpit.Tests
@@ -20,19 +19,6 @@ namespace RVSCockpit.Tests
                 ReychsToken = new ReychsToken { Data = new ReychsData { ReychsGuid = reychsGuid, ReychsName = "Testreych", Reychsnummer = 42 } },
             }
         };
-
-        [Fact]
-        public void BranchAnswerReadFromItsFileIsAddedOnce()
-        {
-            var reych = new Reych(Guid.NewGuid(), 42, "Testreych", InstallationTypeEnum.ZentraleRVS, Guid.NewGuid(), "PC1", "Rt Zentrale");
-            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".rvsBind");
-            Answer(reych.ReychsGuid, Guid.NewGuid()).Save(file);
-            var answer = ResponseToken.ToDocument(file);
-
-            Assert.True(reych.AddRVS(answer));
-            Assert.False(reych.AddRVS(answer));
-            Assert.Equal("Rt Aussen", Assert.Single(reych.RVSInstances).Rittername);
-        }
 
         [Fact]
         public void AnswerForAnotherReychIsRefused()

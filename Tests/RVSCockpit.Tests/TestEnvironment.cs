@@ -11,6 +11,7 @@ using Infrastructure.FrameworkDialogs;
 using Infrastructure.ProcessServices;
 using LogServices;
 using Prism.Events;
+using Prism.Regions;
 using Prism.Unity;
 using RVSCockpit.Models.RVS15Version;
 using RVSCockpit.DAL.Services;
@@ -40,6 +41,7 @@ namespace RVSCockpit.Tests
             Container.RegisterInstance<IRegistryService>(Registry);
             Container.RegisterInstance<ILogService>(new LogService(Path.Combine(BasePath, "log", "cockpit.log")));
             Container.RegisterInstance<IEventAggregator>(new EventAggregator());
+            Container.RegisterType<IRegionManager, RegionManager>(new ContainerControlledLifetimeManager());
             Settings = new SettingsManager(Registry);
             Settings.Reych = new Reych(Guid.NewGuid(), 42, "Testreych", installationType, Guid.NewGuid(), "PC1", "Rt Tester");
             Container.RegisterInstance<ISettingsManager>(Settings);

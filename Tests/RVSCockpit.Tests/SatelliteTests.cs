@@ -1,0 +1,62 @@
+using LogServices;
+using RVSCockpit.ViewModels.Settings;
+using System.IO;
+using System.Linq;
+using Unity;
+using Xunit;
+
+namespace RVSCockpit.Tests
+{
+    public class SatelliteTests
+    {
+        private static (ManageSatelliteViewmodel, PopupAnswer) Open(TestEnvironment env)
+        {
+            env.Activate();
+            var answer = new PopupAnswer(env.Container);
+            env.Container.RegisterInstance<Infrastructure.DialogServices.IDialogService>(answer);
+            return (env.Container.Resolve<ManageSatelliteViewmodel>(), answer);
+        }
+
+        [Fact]
+        public void CentralIsSetUpBranchBindsToItIsRegisteredThereAndDeleted()
+        {
+            var central = new TestEnvironment(InstallationTypeEnum.ZentraleRVS);
+            var branch = new TestEnvironment(InstallationTypeEnum.SatRvs);
+            var tokenFile = Path.Combine(central.BasePath, "Zentrale.rvsZentrale");
+            var bindFile = Path.Combine(branch.BasePath, "PC2.rvsBind");
+
+            var (atCentral, centralDialogs) = Open(central);
+            centralDialogs.Answer = popup =>
+            {
+                var setup = (InstallTypePopUpViewmodel)popup;
+                setup.Reychsnummer = 7;
+                setup.ReychsName = "Nordreych";
+                setup.SassenName = "Rt Zentrale";
+                setup.SaveCommand.Execute();
+            };
+            atCentral.SetupCommand.Execute();
+            centralDialogs.PickedFiles.Enqueue(tokenFile);
+            atCentral.ExportRVSInstanceCommand.Execute();
+
+            var (atBranch, branchDialogs) = Open(branch);
+            branchDialogs.PickedFiles.Enqueue(tokenFile);
+            branchDialogs.PickedFiles.Enqueue(bindFile);
+            atBranch.BindToZentraleCommand.Execute();
+            Assert.Equal("Nordreych", branch.Settings.Reych.Reychsname);
+            Assert.Equal(central.Settings.Reych.ReychsGuid, branch.Settings.Reych.ReychsGuid);
+
+            central.Activate();
+            centralDialogs.PickedFiles.Enqueue(bindFile);
+            atCentral.RegisterRVSZentraleCommand.Execute();
+            var row = Assert.Single(atCentral.RVSInstances);
+            Assert.Equal(branch.Settings.Reych.MyInstance.InstanceGuid, row.InstanceGuid);
+            Assert.True(central.Settings.DoIHaveDbOwnership());
+
+            centralDialogs.Answer = popup => ((RVSCockpit.ViewModels.PopupOverlay.MessagePopupViewmodel)popup).OKCommand.Execute();
+            ((System.Windows.Input.ICommand)atCentral.DeleteCommand).Execute(row);
+
+            Assert.Empty(atCentral.RVSInstances);
+            Assert.Empty(new SettingsService.SettingsManager(central.Registry).Reych.RVSInstances);
+        }
+    }
+}
