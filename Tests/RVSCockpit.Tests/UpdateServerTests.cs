@@ -5,6 +5,7 @@ using RVSCockpit.DAL.UpdateRVS;
 using RVSCockpit.DAL.WebServices;
 using RVSCockpit.Models.CockpitVersion;
 using RVSCockpit.Models.RVS15Version;
+using RVSCockpit.ViewModels.Settings;
 using SettingsService;
 using System;
 using System.IO;
@@ -75,6 +76,21 @@ namespace RVSCockpit.Tests
             Assert.Equal(VersionInfo.VersionInfoStatus.Failed, versionInfo.StatusCode);
             Assert.Equal(CockpitUpdateInfo.InstallationStatus.NothingToDo, CockpitUpdateInfo.GetInstallationStatus(versionInfo));
             Assert.Equal(DbUpdateInfo.DbDownloadStrategyEnum.NoDownload, dbInfo.DownloadStrategy);
+        }
+
+        [Fact]
+        public void AboutShowsTheOfferedVersionAndSaysWhenTheServerCannotBeAsked()
+        {
+            Serve("cockpit/VersionAussenstelle.xml", NewCockpitVersion(server.BaseUrl + "/cockpit/Setup.msi").ToXmlString());
+
+            var about = env.Container.Resolve<AboutViewmodel>();
+            Assert.Equal("99.0.0.0", about.VersionInfo.NextVersion.Value);
+            Assert.DoesNotContain("Versionsabfrage", about.Productversion);
+
+            env.Settings.ProductionServer = "http://localhost:1";
+            File.Delete(Path.Combine(Path.GetTempPath(), "VersionAussenstelle.xml"));
+            about.IsActive = true;
+            Assert.Equal("Versionsabfrage nicht möglich. Fehler bei der Abfrage.", about.Productversion);
         }
 
         [Fact]

@@ -93,6 +93,7 @@ namespace RVSCockpit.ViewModels.InfoAndMessage
                     downloader.ProgressChanged += RestartableDownload_ProgressChanged;
                     downloader.Completed += RestartableDownload_Completed;
                     downloader.ResumablityChanged += RestartableDownload_ResumablityChanged;
+                    downloader.DownloadFile(tokenSource.Token, args.VersionInfo);
                 });              
                 downloadThread.Start();
                 Thread.Sleep(1);
