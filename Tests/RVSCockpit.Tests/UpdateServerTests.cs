@@ -111,6 +111,57 @@ namespace RVSCockpit.Tests
             Assert.Equal(CockpitUpdateInfo.InstallationStatus.InstallationRequired, CockpitUpdateInfo.GetInstallationStatus(versionInfo));
         }
 
+        [Fact]
+        public void CancelledDownloadKeepsItsPartUntilItIsRemoved()
+        {
+            var versionInfo = NewCockpitVersion(Serve("cockpit/Big.msi", new string('x', 3 * 1024 * 1024)));
+            versionInfo.StatusCode = VersionInfo.VersionInfoStatus.OK;
+            var download = env.Container.Resolve<IDownloadRvs<VersionInfo>>();
+            var cancel = new CancellationTokenSource();
+            download.ProgressChanged += (sender, progress) => cancel.Cancel();
+
+            download.DownloadFile(cancel.Token, versionInfo);
+
+            Assert.False(download.IsDownloadComplete(versionInfo));
+            Assert.True(download.IsDownloadIncomplete(versionInfo));
+            download.RemovePartialDownload(versionInfo);
+            Assert.Equal(CockpitUpdateInfo.InstallationStatus.DownloadRequired, CockpitUpdateInfo.GetInstallationStatus(versionInfo));
+        }
+
+        [Fact]
+        public void AvsExtractIsUnpackedOnlyWithItsPassword()
+        {
+            var avsZip = Path.Combine(env.BasePath, "avs.zip");
+            File.WriteAllText(Path.Combine(env.BasePath, "gesamt.csv"), "Auszug");
+            using (var zip = new ZipFile { Password = "avs-passwort" })
+            {
+                zip.AddFile(Path.Combine(env.BasePath, "gesamt.csv"), "");
+                zip.Save(avsZip);
+            }
+            var args = new ImportFromAvsArgs { Password = "falsch", AvsFilename = avsZip, AvsTargetPath = env.Settings.AvsUnzipPath };
+
+            Assert.NotEqual(CompletedState.Finished, env.Container.Resolve<ImportFromAvs>().Run(CancellationToken.None, args).State);
+            Assert.False(File.Exists(Path.Combine(env.Settings.AvsUnzipPath, "gesamt.csv")));
+
+            args.Password = "avs-passwort";
+            Assert.Equal(CompletedState.Finished, env.Container.Resolve<ImportFromAvs>().Run(CancellationToken.None, args).State);
+            Assert.Equal("Auszug", File.ReadAllText(Path.Combine(env.Settings.AvsUnzipPath, "gesamt.csv")));
+        }
+
+        [Fact]
+        public void DatabaseOfAnOldRvsIsTakenOver()
+        {
+            var old = Directory.CreateDirectory(Path.Combine(env.BasePath, "rvs-alt")).FullName;
+            File.WriteAllText(Path.Combine(old, "rvs.fmpur"), "old installation");
+            File.WriteAllText(env.Settings.RvsDbFullPath, "current");
+
+            var result = env.Container.Resolve<ImportOldRVS15>().Run(CancellationToken.None, new ImportOldRVS15Arg { ImportPath = old });
+
+            Assert.Equal(CompletedState.Finished, result.State);
+            Assert.Equal("old installation", File.ReadAllText(env.Settings.RvsDbFullPath));
+            Assert.Equal(DbUpdateInfo.DbUpdateActionEnum.DontCheckForUpdate, ((DbUpdateInfo)result.Payload).RequiredAction);
+        }
+
         /// <summary>Installed 7.2.3 with its database; the server offers 7.3.0, zipped with the password the update view model uses.</summary>
         private static DbUpdateInfo OfferDatabaseUpdate(Func<string, string> hashOf)
         {
