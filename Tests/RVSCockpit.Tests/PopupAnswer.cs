@@ -39,7 +39,8 @@ namespace RVSCockpit.Tests
         }
 
         public DialogResult ShowFolderBrowserDialog(IFolderBrowserDialog folderBrowserDialog) => throw new NotSupportedException();
-        public void ShowPopup(string viewname, IDialogNotification notification) => throw new NotSupportedException();
+        public void ShowPopup(string viewname, IDialogNotification notification) =>
+            ShowPopup<DialogNotification, DialogConfirmation>(viewname, notification as DialogNotification, result => { });
         public void ShowPopup(string viewname) => throw new NotSupportedException();
     }
 }

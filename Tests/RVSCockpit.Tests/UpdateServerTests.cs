@@ -5,6 +5,7 @@ using RVSCockpit.DAL.UpdateRVS;
 using RVSCockpit.DAL.WebServices;
 using RVSCockpit.Models.CockpitVersion;
 using RVSCockpit.Models.RVS15Version;
+using RVSCockpit.ViewModels.PopupOverlay;
 using RVSCockpit.ViewModels.Settings;
 using SettingsService;
 using System;
@@ -91,6 +92,21 @@ namespace RVSCockpit.Tests
             File.Delete(Path.Combine(Path.GetTempPath(), "VersionAussenstelle.xml"));
             about.IsActive = true;
             Assert.Equal("Versionsabfrage nicht möglich. Fehler bei der Abfrage.", about.Productversion);
+        }
+
+        [Fact]
+        public void CheckForUpdatesOffersTheNewVersionForDownload()
+        {
+            Serve("cockpit/VersionAussenstelle.xml", NewCockpitVersion(server.BaseUrl + "/cockpit/Setup.msi").ToXmlString());
+            var dialogs = new PopupAnswer(env.Container);
+            UpdateRequiredViewmodel shown = null;
+            dialogs.Answer = popup => shown = (UpdateRequiredViewmodel)popup;
+            env.Container.RegisterInstance<Infrastructure.DialogServices.IDialogService>(dialogs);
+
+            env.Container.Resolve<AppSettingsViewmodel>().ShowUpdatePopupCommand.Execute();
+
+            Assert.Equal("99.0.0.0", shown.Version.NextVersion.Value);
+            Assert.True(shown.IsDownLoadEnabled);
         }
 
         [Fact]
