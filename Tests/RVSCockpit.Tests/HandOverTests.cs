@@ -70,6 +70,42 @@ namespace RVSCockpit.Tests
         }
 
         [Fact]
+        public void ExportDialogAsksForALongRepeatedPasswordAndOffersItAgainOnceSaved()
+        {
+            central.Activate();
+            var dialog = central.Container.Resolve<ExportDialogViewmodel>();
+            ExportDialogResult result = null;
+            dialog.CloseWindow = r => result = r;
+            dialog.RVSInstance = new RVSInstanceViewmodel(branch.Settings.Reych.MyInstance);
+            dialog.PathToExportedRvs = zip;
+            dialog.Comment = "Weitergabe";
+
+            dialog.Password = "kurz";
+            Assert.False(dialog.IsOkButtonEnabled);
+            dialog.Password = "geheim123";
+            dialog.Password2 = "geheim321";
+            Assert.False(dialog.IsOkButtonEnabled);
+            dialog.RevealPasswordCommand.Execute();
+            Assert.True(dialog.IsOkButtonEnabled);
+            dialog.SavePassword = true;
+            dialog.OkCommand.Execute();
+
+            Assert.Equal(CompletedState.Commit, result.Result);
+            central.Container.Resolve<ExportRVS15>().Run(CancellationToken.None, new ExportRVS15Args
+            {
+                Password = result.Password,
+                Comment = result.Comment,
+                DestinationFileName = result.DestinationFileName,
+                DestinationInstance = branch.Settings.Reych.MyInstance,
+                SavePassword = result.SavePassword
+            });
+            var again = central.Container.Resolve<ExportDialogViewmodel>();
+            again.RVSInstance = new RVSInstanceViewmodel(branch.Settings.Reych.MyInstance);
+            Assert.Equal("geheim123", again.Password);
+            Assert.True(again.SavePassword);
+        }
+
+        [Fact]
         public void TakeOverWithWrongPasswordKeepsTheBranchDatabase()
         {
             Export(central, branch);
