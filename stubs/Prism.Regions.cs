@@ -63,7 +63,8 @@ namespace Prism.Regions
     }
 
     /// <summary>
-    /// A region shows its active views in its host: a ContentControl shows one at a time, an
+    /// A region shows its active views in its host: a ContentControl shows one at a time (the
+    /// first view it gets until another is activated), an
     /// ItemsControl lists them ordered by ViewSortHint, a Selector (a TabControl) lists all views and
     /// selects the one active view. A region without host only keeps its views.
     /// </summary>
@@ -91,7 +92,8 @@ namespace Prism.Regions
             if (views.Contains(view)) return;
             views.Add(view);
             views.Sort((a, b) => string.CompareOrdinal(Hint(a), Hint(b)));
-            if (isList) Activate(view);
+            // A list shows every view; a content host shows the first view it gets until another is activated.
+            if (isList || (host != null && !active.Any() && HostUpdater.IsContent(host))) Activate(view);
             else UpdateHost();
         }
 
@@ -133,6 +135,8 @@ namespace Prism.Regions
     internal static class HostUpdater
     {
         [ThreadStatic] private static bool updating;
+
+        public static bool IsContent(object host) => host is ContentControl;
 
         public static bool IsList(object host) => host is ItemsControl && !(host is ContentControl) && !(host is Selector);
 

@@ -15,6 +15,7 @@ using RVSCockpit.ViewModels.Menu;
 using RVSCockpit.ViewModels.ModalDialogs;
 using RVSCockpit.Views.InfoAndMessage;
 using RVSCockpit.Views.LaunchRVS;
+using RVSCockpit.Views.Menu;
 using RVSCockpit.Views.ModalDialogs;
 using RVSCockpit.Views.PopupOverlay;
 using RVSCockpit.Views.RVSBackup;
@@ -56,6 +57,7 @@ namespace RVSCockpit.Views
 
         public new void OnInitialized(IContainerProvider containerProvider)
         {
+            regionManager.RegisterViewWithRegion(RegionNameConstants.MenuView, typeof(MenuView));
             regionManager.RegisterViewWithRegion(RegionNameConstants.MenuListRegion, typeof(LaunchRVSMenuItemView));
             regionManager.RegisterViewWithRegion(RegionNameConstants.MenuListRegion, typeof(BackupRestoreMenuItemView));
             regionManager.RegisterViewWithRegion(RegionNameConstants.InfoRegion, typeof(InfoAndMessageView));
