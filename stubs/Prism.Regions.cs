@@ -64,8 +64,8 @@ namespace Prism.Regions
 
     /// <summary>
     /// A region shows its active views in its host: a ContentControl shows one at a time (the
-    /// first view it gets until another is activated), an
-    /// ItemsControl lists them ordered by ViewSortHint, a Selector (a TabControl) lists all views and
+    /// first view it gets until another is activated), an ItemsControl lists them ordered by
+    /// ViewSortHint, a Selector (a TabControl) lists all views and
     /// selects the one active view. A region without host only keeps its views.
     /// </summary>
     public class Region : IRegion
