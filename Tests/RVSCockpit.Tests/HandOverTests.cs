@@ -106,6 +106,33 @@ namespace RVSCockpit.Tests
         }
 
         [Fact]
+        public void ImportDialogRefusesAWrongPasswordAndHandsOnTheRightOne()
+        {
+            branch.Settings.Reych.ReychsGuid = central.Settings.Reych.MyInstance.InstanceGuid;
+            Export(central, branch);
+            branch.Activate();
+            var dialogs = new PopupAnswer(branch.Container);
+            dialogs.PickedFiles.Enqueue(zip);
+            branch.Container.RegisterInstance<IDialogService>(dialogs);
+            var dialog = branch.Container.Resolve<ImportDialogViewmodel>();
+            ImportDialogResult result = null;
+            dialog.CloseWindow = r => result = r;
+
+            dialog.FileSelectCommand.Execute();
+            Assert.Equal("Weitergabe", dialog.Comment);
+            dialog.Password = "falsch123";
+            dialog.OkCommand.Execute();
+            Assert.Null(result);
+            Assert.Equal("", dialog.Password);
+            Assert.False(dialog.IsOkButtonEnabled);
+
+            dialog.Password = "geheim123";
+            dialog.OkCommand.Execute();
+            Assert.Equal(CompletedState.Commit, result.Result);
+            Assert.Equal(zip, result.FileName);
+        }
+
+        [Fact]
         public void TakeOverWithWrongPasswordKeepsTheBranchDatabase()
         {
             Export(central, branch);
