@@ -65,8 +65,8 @@ namespace Prism.Regions
     /// <summary>
     /// A region shows its active views in its host: a ContentControl shows one at a time (the
     /// first view it gets until another is activated), an ItemsControl lists them ordered by
-    /// ViewSortHint, a Selector (a TabControl) lists all views and
-    /// selects the one active view. A region without host only keeps its views.
+    /// ViewSortHint, a Selector (a TabControl) lists all views and selects the one active view. A
+    /// region without host only keeps its views.
     /// </summary>
     public class Region : IRegion
     {
@@ -74,12 +74,14 @@ namespace Prism.Regions
         private readonly List<object> active = new List<object>();
         private readonly object host;
         private readonly bool isList;
+        private readonly bool isContent;
 
         public Region(string name, object host = null)
         {
             Name = name;
             this.host = host;
             isList = host != null && HostUpdater.IsList(host);
+            isContent = host != null && HostUpdater.IsContent(host);
             if (host != null) HostUpdater.OnSelected(host, Activate);
         }
 
@@ -93,7 +95,7 @@ namespace Prism.Regions
             views.Add(view);
             views.Sort((a, b) => string.CompareOrdinal(Hint(a), Hint(b)));
             // A list shows every view; a content host shows the first view it gets until another is activated.
-            if (isList || (host != null && !active.Any() && HostUpdater.IsContent(host))) Activate(view);
+            if (isList || (isContent && !active.Any())) Activate(view);
             else UpdateHost();
         }
 

@@ -1,14 +1,12 @@
 /*
  * Joins the parts as the bootstrapper and its modules do: a Unity container with the log, a registry
  * that points at a fresh temporary folder, the settings, the event aggregator, the dialog and
- * process services, the downloads behind the log interceptor, set as the service locator. Only the
- * views stay out, since WPF does not run here.
+ * process services registered by InfrastructureModule as the bootstrapper initialises it, the
+ * downloads behind the log interceptor, set as the service locator. Only the views stay out, since
+ * WPF does not run here.
  */
 using CommonServiceLocator;
-using Infrastructure.DialogServices;
-using Infrastructure.DialogServices.Wpf;
-using Infrastructure.FrameworkDialogs;
-using Infrastructure.ProcessServices;
+using Infrastructure;
 using LogServices;
 using Prism.Events;
 using Prism.Regions;
@@ -50,11 +48,7 @@ namespace RVSCockpit.Tests
             Container.RegisterType<IDownloadFileSync, DownloadFileSync>(new Interceptor<InterfaceInterceptor>(), new InterceptionBehavior<LogInterceptor>());
             Container.RegisterType<IDownloadRvs<VersionInfo>, DownloadRvsCockpit>(new Interceptor<InterfaceInterceptor>(), new InterceptionBehavior<LogInterceptor>());
             Container.RegisterType<IDownloadRvs<DbUpdateInfo>, DownloadRvs15Update>(new Interceptor<InterfaceInterceptor>(), new InterceptionBehavior<LogInterceptor>());
-            Container.RegisterType<IDialogService, DialogService>(new ContainerControlledLifetimeManager());
-            Container.RegisterType<IOpenFileDialog, FileDialogOptions>();
-            Container.RegisterType<ISaveFileDialog, FileDialogOptions>();
-            Container.RegisterType<IFolderBrowserDialog, FolderBrowserOptions>();
-            Container.RegisterType<IProcessHelper, ProcessHelper>();
+            Container.Resolve<InfrastructureModule>().Initialize();
             Container.RegisterInstance(new VersionInfo(), new ContainerControlledLifetimeManager());
             Activate();
         }

@@ -1,13 +1,14 @@
 /*
  * Infrastructure's module. The Bootstrapper initialises it while it configures the container: it
- * registers the dialog service, the framework file and folder dialogs and the process helper, and
- * puts the popup overlay into its region. As a catalog module it adds nothing more.
+ * registers the dialog service, the framework file and folder dialogs and the process helper. As a
+ * catalog module, once the Shell is there, it puts the popup overlay into its region.
  */
 using Infrastructure.DialogServices;
 using Infrastructure.DialogServices.Wpf;
 using Infrastructure.FrameworkDialogs;
 using Infrastructure.ProcessServices;
 using Infrastructure.Views;
+using Prism.Ioc;
 using Prism.Modularity;
 using Prism.Regions;
 using Unity;
@@ -33,6 +34,10 @@ namespace Infrastructure
             container.RegisterType<ISaveFileDialog, FileDialogOptions>();
             container.RegisterType<IFolderBrowserDialog, FolderBrowserOptions>();
             container.RegisterType<IProcessHelper, ProcessHelper>();
+        }
+
+        public new void OnInitialized(IContainerProvider containerProvider)
+        {
             InfrastructureViews.Register(regions);
         }
     }
