@@ -1,4 +1,3 @@
-using Infrastructure.DialogServices;
 using Infrastructure.Events;
 using LogServices;
 using Prism.Events;
@@ -111,9 +110,7 @@ namespace RVSCockpit.Tests
             branch.Settings.Reych.ReychsGuid = central.Settings.Reych.MyInstance.InstanceGuid;
             Export(central, branch);
             branch.Activate();
-            var dialogs = new PopupAnswer(branch.Container);
-            dialogs.PickedFiles.Enqueue(zip);
-            branch.Container.RegisterInstance<IDialogService>(dialogs);
+            branch.AnswerPopups().PickedFiles.Enqueue(zip);
             var dialog = branch.Container.Resolve<ImportDialogViewmodel>();
             ImportDialogResult result = null;
             dialog.CloseWindow = r => result = r;
@@ -150,7 +147,7 @@ namespace RVSCockpit.Tests
             branch.Settings.CurrentDbOwnerGuid = branch.Settings.Reych.MyInstance.InstanceGuid;
             branch.Settings.Reych.AddRVS(central.Settings.Reych.MyInstance);
             Assert.Equal(CompletedState.Finished, Export(branch, central).State);
-            branch.Container.RegisterInstance<IDialogService>(new PopupAnswer(branch.Container));
+            branch.AnswerPopups();
             var launch = branch.Container.Resolve<LaunchRVSViewmodel>();
             string message = null;
             branch.Container.Resolve<IEventAggregator>().GetEvent<SetMessageEvent>().Subscribe(m => message = m.Message);

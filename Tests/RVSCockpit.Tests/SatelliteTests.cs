@@ -12,8 +12,7 @@ namespace RVSCockpit.Tests
         private static (ManageSatelliteViewmodel, PopupAnswer) Open(TestEnvironment env)
         {
             env.Activate();
-            var answer = new PopupAnswer(env.Container);
-            env.Container.RegisterInstance<Infrastructure.DialogServices.IDialogService>(answer);
+            var answer = env.AnswerPopups();
             return (env.Container.Resolve<ManageSatelliteViewmodel>(), answer);
         }
 

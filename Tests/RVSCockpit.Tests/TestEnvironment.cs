@@ -53,6 +53,14 @@ namespace RVSCockpit.Tests
             Activate();
         }
 
+        /// <summary>Popups and file dialogs are answered by the test from now on.</summary>
+        public PopupAnswer AnswerPopups()
+        {
+            var answer = new PopupAnswer(Container);
+            Container.RegisterInstance<Infrastructure.DialogServices.IDialogService>(answer);
+            return answer;
+        }
+
         /// <summary>Makes this environment the one that static lookups through the service locator see.</summary>
         public void Activate() => ServiceLocator.SetLocatorProvider(() => new UnityServiceLocatorAdapter(Container));
 

@@ -98,10 +98,8 @@ namespace RVSCockpit.Tests
         public void CheckForUpdatesOffersTheNewVersionForDownload()
         {
             Serve("cockpit/VersionAussenstelle.xml", NewCockpitVersion(server.BaseUrl + "/cockpit/Setup.msi").ToXmlString());
-            var dialogs = new PopupAnswer(env.Container);
             UpdateRequiredViewmodel shown = null;
-            dialogs.Answer = popup => shown = (UpdateRequiredViewmodel)popup;
-            env.Container.RegisterInstance<Infrastructure.DialogServices.IDialogService>(dialogs);
+            env.AnswerPopups().Answer = popup => shown = (UpdateRequiredViewmodel)popup;
 
             env.Container.Resolve<AppSettingsViewmodel>().ShowUpdatePopupCommand.Execute();
 
