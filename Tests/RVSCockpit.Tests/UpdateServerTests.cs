@@ -9,7 +9,9 @@ using RVSCockpit.ViewModels.PopupOverlay;
 using RVSCockpit.ViewModels.Settings;
 using SettingsService;
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using Unity;
 using Xunit;
@@ -86,6 +88,10 @@ namespace RVSCockpit.Tests
 
             var about = env.Container.Resolve<AboutViewmodel>();
             Assert.Equal("99.0.0.0", about.VersionInfo.NextVersion.Value);
+            // The installed version is read from the running program, whose version comes from its build metadata.
+            var program = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RVSCockpit.exe");
+            Assert.Equal("3.1.7", FileVersionInfo.GetVersionInfo(program).ProductVersion);
+            Assert.Equal(new Version(3, 1, 7, 0), AssemblyName.GetAssemblyName(program).Version);
             Assert.DoesNotContain("Versionsabfrage", about.Productversion);
 
             env.Settings.ProductionServer = "http://localhost:1";

@@ -169,7 +169,7 @@ namespace RVSCockpit.ViewModels.Settings
         protected void FillCombobox(InstallTypePopupArg arg)
         {
             var lst = Enum.GetNames(typeof(InstallationTypeEnum)).ToList();
-            _InstallTypes = new ObservableCollection<string>(lst);
+            InstallTypes = new ObservableCollection<string>(lst);
             SelectedInstallationType = registry.InstallationType;
             Reychsnummer = arg.Reychsnummer;
             ReychsName = arg.ReychsName;
