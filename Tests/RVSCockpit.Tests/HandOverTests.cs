@@ -4,6 +4,7 @@ using Prism.Events;
 using RVSCockpit.DAL.ImportExportDAL;
 using RVSCockpit.DAL.Services;
 using RVSCockpit.ViewModels.LaunchRVS;
+using RVSCockpit.ViewModels.ModalDialogs;
 using System;
 using System.IO;
 using System.Threading;
@@ -13,8 +14,9 @@ using Xunit;
 namespace RVSCockpit.Tests
 {
     /// <summary>
-    /// Hand-over from the central installation to a branch office and take-over there, through the
-    /// workers with the arguments the start screen's commands give them.
+    /// Hand-over from the central installation to a branch office and take-over there, with both set
+    /// up and joined through the satellites screen, through the start screen's commands and the
+    /// workers with the arguments those commands give them.
     /// </summary>
     public class HandOverTests
     {
@@ -28,8 +30,7 @@ namespace RVSCockpit.Tests
             Directory.CreateDirectory(Path.GetDirectoryName(zip));
             File.WriteAllText(central.Settings.RvsDbFullPath, "central database");
             File.WriteAllText(branch.Settings.RvsDbFullPath, "branch database");
-            central.Settings.CurrentDbOwnerGuid = central.Settings.Reych.MyInstance.InstanceGuid;
-            central.Settings.Reych.AddRVS(branch.Settings.Reych.MyInstance);
+            SatelliteTests.SetUpAndBind(central, branch);
         }
 
         private WorkerCompletedResult Export(TestEnvironment from, TestEnvironment to)
@@ -61,8 +62,19 @@ namespace RVSCockpit.Tests
             Assert.Equal(CompletedState.Finished, Export(central, branch).State);
             Assert.False(central.Settings.DoIHaveDbOwnership());
             Assert.Equal(branch.Settings.Reych.MyInstance.InstanceGuid, ImportRVS15.ExtractExportIdFromZip(zip, "geheim123").ExportTargetGuid);
+            branch.Activate();
+            branch.AnswerPopups().PickedFiles.Enqueue(zip);
+            branch.Container.RegisterInstance<IModalDialogView<ImportDialogViewmodel, ImportDialogResult>>(new ModalDialogAnswer<ImportDialogViewmodel, ImportDialogResult>(dialog =>
+            {
+                dialog.FileSelectCommand.Execute();
+                dialog.Password = "geheim123";
+                dialog.OkCommand.Execute();
+            }));
+            branch.Container.RegisterInstance<IModalProgessWorkerView>("ModalProgessView", new ProgressRunsToTheEnd());
+            var launch = branch.Container.Resolve<LaunchRVSViewmodel>();
+            Assert.True(launch.IsUebernahmeEnabled);
 
-            Assert.Equal(CompletedState.Finished, Import("geheim123").State);
+            launch.ImportCommand.Execute();
 
             Assert.Equal("central database", File.ReadAllText(branch.Settings.RvsDbFullPath));
             Assert.True(branch.Settings.DoIHaveDbOwnership());
@@ -107,7 +119,6 @@ namespace RVSCockpit.Tests
         [Fact]
         public void ImportDialogRefusesAWrongPasswordAndHandsOnTheRightOne()
         {
-            branch.Settings.Reych.ReychsGuid = central.Settings.Reych.MyInstance.InstanceGuid;
             Export(central, branch);
             branch.Activate();
             branch.AnswerPopups().PickedFiles.Enqueue(zip);
@@ -120,6 +131,7 @@ namespace RVSCockpit.Tests
             dialog.Password = "falsch123";
             dialog.OkCommand.Execute();
             Assert.Null(result);
+            Assert.Equal("Fehler beim Lesen des ImportPakets: : Password falsch", dialog.Message.Message);
             Assert.Equal("", dialog.Password);
             Assert.False(dialog.IsOkButtonEnabled);
 
@@ -142,11 +154,9 @@ namespace RVSCockpit.Tests
         }
 
         [Fact]
-        public void BranchResetsItsHandOverAndHoldsTheDatabaseAgain()
+        public void BranchThatNeverTookOverResetsTheHandOverAndHoldsTheDatabase()
         {
-            branch.Settings.CurrentDbOwnerGuid = branch.Settings.Reych.MyInstance.InstanceGuid;
-            branch.Settings.Reych.AddRVS(central.Settings.Reych.MyInstance);
-            Assert.Equal(CompletedState.Finished, Export(branch, central).State);
+            branch.Activate();
             branch.AnswerPopups();
             var launch = branch.Container.Resolve<LaunchRVSViewmodel>();
             string message = null;
@@ -156,8 +166,7 @@ namespace RVSCockpit.Tests
             launch.ResetExportCommand.Execute().Wait();
 
             Assert.True(branch.Settings.DoIHaveDbOwnership());
-            Assert.Equal(DateTime.MinValue, branch.Settings.ExportTimestamp);
-            Assert.Equal("Weitergabe an Rt Tester zurückgesetzt.", message);
+            Assert.Equal("Weitergabe an Nordreych zurückgesetzt.", message);
         }
     }
 }

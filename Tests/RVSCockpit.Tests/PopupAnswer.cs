@@ -2,13 +2,18 @@
  * The dialogs' WPF views don't run here: this dialog service shows a popup the way the program's
  * does, minus the views, by activating the popup's own view model (XView has XViewmodel) and
  * letting the test press its buttons; a file dialog answers with the next file the test picks.
+ * Modal windows are answered the same way: the test presses the dialog view model's buttons, and
+ * the progress window runs its worker to the end.
  */
 using Infrastructure.DialogServices;
 using Infrastructure.FrameworkDialogs;
+using RVSCockpit.DAL.Services;
+using RVSCockpit.ViewModels.ModalDialogs;
 using RVSCockpit.ViewModels.PopupOverlay;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using Unity;
 
 namespace RVSCockpit.Tests
@@ -42,5 +47,32 @@ namespace RVSCockpit.Tests
         public void ShowPopup(string viewname, IDialogNotification notification) =>
             ShowPopup<DialogNotification, DialogConfirmation>(viewname, notification as DialogNotification, result => { });
         public void ShowPopup(string viewname) => throw new NotSupportedException();
+    }
+
+    public class ModalDialogAnswer<TViewModel, TResult> : IModalDialogView<TViewModel, TResult>
+        where TResult : IModalDialogResult
+        where TViewModel : IModalDialogViewmodel<TResult>
+    {
+        private readonly Action<TViewModel> answer;
+        public ModalDialogAnswer(Action<TViewModel> answer) { this.answer = answer; }
+
+        public TResult ShowDialog(TViewModel dialog)
+        {
+            var result = default(TResult);
+            dialog.CloseWindow = r => result = r;
+            answer(dialog);
+            return result;
+        }
+    }
+
+    public class ProgressRunsToTheEnd : IModalProgessWorkerView
+    {
+        public ModalProgessDialogResult ShowDialog<TWorker, TWorkArg>(TWorker worker, TWorkArg arg) where TWorker : IProgressWorker where TWorkArg : IWorkArg
+        {
+            return new ModalProgessDialogResult { Result = worker.Run(CancellationToken.None, arg).State };
+        }
+
+        public void InitializeComponent() { }
+        public bool? ShowDialog() => throw new NotSupportedException();
     }
 }

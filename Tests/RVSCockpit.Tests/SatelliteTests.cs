@@ -16,11 +16,12 @@ namespace RVSCockpit.Tests
             return (env.Container.Resolve<ManageSatelliteViewmodel>(), answer);
         }
 
-        [Fact]
-        public void CentralIsSetUpBranchBindsToItIsRegisteredThereAndDeleted()
+        /// <summary>
+        /// Sets up both installations, writes the central's registration, binds the branch to it and
+        /// registers the branch at the central, each through the satellites screen's own commands.
+        /// </summary>
+        internal static (ManageSatelliteViewmodel, PopupAnswer) SetUpAndBind(TestEnvironment central, TestEnvironment branch)
         {
-            var central = new TestEnvironment(InstallationTypeEnum.ZentraleRVS);
-            var branch = new TestEnvironment(InstallationTypeEnum.SatRvs);
             var tokenFile = Path.Combine(central.BasePath, "Zentrale.rvsZentrale");
             var bindFile = Path.Combine(branch.BasePath, "PC2.rvsBind");
 
@@ -38,15 +39,27 @@ namespace RVSCockpit.Tests
             atCentral.ExportRVSInstanceCommand.Execute();
 
             var (atBranch, branchDialogs) = Open(branch);
+            branchDialogs.Answer = popup => ((InstallTypePopUpViewmodel)popup).SaveCommand.Execute();
+            atBranch.SetupCommand.Execute();
             branchDialogs.PickedFiles.Enqueue(tokenFile);
             branchDialogs.PickedFiles.Enqueue(bindFile);
             atBranch.BindToZentraleCommand.Execute();
-            Assert.Equal("Nordreych", branch.Settings.Reych.Reychsname);
-            Assert.Equal(central.Settings.Reych.ReychsGuid, branch.Settings.Reych.ReychsGuid);
 
             central.Activate();
             centralDialogs.PickedFiles.Enqueue(bindFile);
             atCentral.RegisterRVSZentraleCommand.Execute();
+            return (atCentral, centralDialogs);
+        }
+
+        [Fact]
+        public void CentralIsSetUpBranchBindsToItIsRegisteredThereAndDeleted()
+        {
+            var central = new TestEnvironment(InstallationTypeEnum.ZentraleRVS);
+            var branch = new TestEnvironment(InstallationTypeEnum.SatRvs);
+
+            var (atCentral, centralDialogs) = SetUpAndBind(central, branch);
+            Assert.Equal("Nordreych", branch.Settings.Reych.Reychsname);
+            Assert.Equal(central.Settings.Reych.ReychsGuid, branch.Settings.Reych.ReychsGuid);
             var row = Assert.Single(atCentral.RVSInstances);
             Assert.Equal(branch.Settings.Reych.MyInstance.InstanceGuid, row.InstanceGuid);
             Assert.True(central.Settings.DoIHaveDbOwnership());

@@ -306,14 +306,15 @@ namespace RVSCockpit.ViewModels.LaunchRVS
                 // hint; other failures get the generic text.
                 if (e.Message == "bad password") s = ": Password falsch";
                 log?.Error(e, LogItem.Create($"Fehler beim Lesen der ExportId"));
-                Message = new SetMessageEventArgs(InfoTypes.Error, $"Fehler beim Lesen des ImportPakets: {s}");
                 // A stored password that fails is removed so that the RVSInstance setter does not
                 // fill it in again.
                 if (IsPasswordSaved) { CredentialUtilHelper.RemoveCredentials(this.RVSInstance.GetRVSInstance()); RaisePropertyChanged("IsPasswordSaved"); }
                 // Clearing the fields re-runs the OK handler, which disables the button because an
-                // empty password fails the length check.
+                // empty password fails the length check; the error text is set afterwards, so it
+                // replaces the length hint.
                 Password = "";
                 Password2 = "";
+                Message = new SetMessageEventArgs(InfoTypes.Error, $"Fehler beim Lesen des ImportPakets: {s}");
                 return;
             }
             if (settings.Reych.MyInstance.InstanceGuid != exportId.ExportTargetGuid)

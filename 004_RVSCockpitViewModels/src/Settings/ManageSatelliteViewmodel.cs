@@ -487,6 +487,10 @@ namespace RVSCockpit.ViewModels.Settings
                     settings.Reych.ReychsGuid = reychsToken.Data.ReychsGuid;
                     settings.Reych.Reychsname = reychsToken.Data.ReychsName;
                     settings.Reych.Reychsnummer = reychsToken.Data.Reychsnummer;
+                    // The central becomes this branch's instance under the Reych guid and holds the
+                    // database, so the branch can take over its hand-over.
+                    settings.Reych.AddRVS(new RVSInstance(reychsToken.Data.ReychsGuid, InstallationTypeEnum.ZentraleRVS, reychsToken.Data.Reychsnummer.ToString(), reychsToken.Data.ReychsName));
+                    settings.CurrentDbOwnerGuid = reychsToken.Data.ReychsGuid;
                     // Saved before the save dialog opens, so cancelling that dialog keeps the new
                     // Reych but produces no binding file.
                     settings.Save();
