@@ -616,7 +616,8 @@ namespace RVSCockpit.ViewModels.LaunchRVS
         // version CSV is missing, the text stays empty.
         this.RvsVersionString = "";
         RvsVersion rvsVersion = this.SetRvsVersionString(args.WorkingDirectory, true, args.Startmode == Startmode.Probierstube);
-        new RvsUpdate(rvsVersion).SaveAsCsv(args.WorkingDirectory);
+        if (rvsVersion != null)
+          new RvsUpdate(rvsVersion).SaveAsCsv(args.WorkingDirectory);
         this.log.Information(LogItem.Create("{@RvsVersion}", (object) rvsVersion));
         this.ev.GetEvent<SetMessageEvent>().Publish(new SetMessageEventArgs(InfoTypes.NONE, ""));
         // A version with a real last update date ends here. A missing version or one with
