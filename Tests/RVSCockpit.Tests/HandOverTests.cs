@@ -1,3 +1,4 @@
+using Infrastructure.DialogServices;
 using Infrastructure.Events;
 using LogServices;
 using Prism.Events;
@@ -7,6 +8,8 @@ using RVSCockpit.ViewModels.LaunchRVS;
 using RVSCockpit.ViewModels.ModalDialogs;
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Unity;
 using Xunit;
@@ -14,9 +17,9 @@ using Xunit;
 namespace RVSCockpit.Tests
 {
     /// <summary>
-    /// Hand-over from the central installation to a branch office and take-over there, with both set
-    /// up and joined through the satellites screen, through the start screen's commands and the
-    /// workers with the arguments those commands give them.
+    /// Hand-over from the central installation to a branch office, take-over there and back, with
+    /// both set up and joined through the satellites screen, through the start screen's commands and
+    /// the workers with the arguments those commands give them.
     /// </summary>
     public class HandOverTests
     {
@@ -56,28 +59,58 @@ namespace RVSCockpit.Tests
             });
         }
 
+        private static void TakeOver(TestEnvironment at, string file, string password)
+        {
+            at.Activate();
+            at.AnswerPopups().PickedFiles.Enqueue(file);
+            at.Container.RegisterInstance<IModalDialogView<ImportDialogViewmodel, ImportDialogResult>>(new ModalDialogAnswer<ImportDialogViewmodel, ImportDialogResult>(dialog =>
+            {
+                dialog.FileSelectCommand.Execute();
+                dialog.Password = password;
+                dialog.OkCommand.Execute();
+            }));
+            at.Container.RegisterInstance<IModalProgessWorkerView>("ModalProgessView", new ProgressRunsToTheEnd());
+            var launch = at.Container.Resolve<LaunchRVSViewmodel>();
+            Assert.True(launch.IsUebernahmeEnabled);
+
+            launch.ImportCommand.Execute();
+        }
+
         [Fact]
-        public void HandedOverDatabaseIsTakenOverWithItsPassword()
+        public void HandedOverDatabaseIsTakenOverWithItsPasswordAndHandedBack()
         {
             Assert.Equal(CompletedState.Finished, Export(central, branch).State);
             Assert.False(central.Settings.DoIHaveDbOwnership());
             Assert.Equal(branch.Settings.Reych.MyInstance.InstanceGuid, ImportRVS15.ExtractExportIdFromZip(zip, "geheim123").ExportTargetGuid);
-            branch.Activate();
-            branch.AnswerPopups().PickedFiles.Enqueue(zip);
-            branch.Container.RegisterInstance<IModalDialogView<ImportDialogViewmodel, ImportDialogResult>>(new ModalDialogAnswer<ImportDialogViewmodel, ImportDialogResult>(dialog =>
-            {
-                dialog.FileSelectCommand.Execute();
-                dialog.Password = "geheim123";
-                dialog.OkCommand.Execute();
-            }));
-            branch.Container.RegisterInstance<IModalProgessWorkerView>("ModalProgessView", new ProgressRunsToTheEnd());
-            var launch = branch.Container.Resolve<LaunchRVSViewmodel>();
-            Assert.True(launch.IsUebernahmeEnabled);
 
-            launch.ImportCommand.Execute();
+            TakeOver(branch, zip, "geheim123");
 
             Assert.Equal("central database", File.ReadAllText(branch.Settings.RvsDbFullPath));
             Assert.True(branch.Settings.DoIHaveDbOwnership());
+
+            File.WriteAllText(branch.Settings.RvsDbFullPath, "worked on at the branch");
+            var back = Path.Combine(branch.BasePath, "RVS-7.fmExport");
+            branch.AnswerPopups().PickedFiles.Enqueue(back);
+            branch.Container.RegisterInstance<IModalDialogView<ExportDialogViewmodel, ExportDialogResult>>(new ModalDialogAnswer<ExportDialogViewmodel, ExportDialogResult>(dialog =>
+            {
+                dialog.FileSelectCommand.Execute();
+                dialog.Comment = "Rückgabe";
+                dialog.Password = "zurueck123";
+                dialog.Password2 = "zurueck123";
+                dialog.OkCommand.Execute();
+            }));
+            var atBranch = branch.Container.Resolve<LaunchRVSViewmodel>();
+            // The command ends by opening the package's folder in the shell, which Mono can't; the
+            // task of the command's own Execute carries that failure, and the hand-back is judged
+            // by its outcome.
+            typeof(RelayCommandBase).GetMethod("Execute", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(atBranch.Export2AussenstelleCommand, new object[] { atBranch.RVSInstanceList.Single(row => row.InstanceGuid == central.Settings.Reych.ReychsGuid) });
+            Assert.False(branch.Settings.DoIHaveDbOwnership());
+
+            TakeOver(central, back, "zurueck123");
+
+            Assert.Equal("worked on at the branch", File.ReadAllText(central.Settings.RvsDbFullPath));
+            Assert.True(central.Settings.DoIHaveDbOwnership());
         }
 
         [Fact]

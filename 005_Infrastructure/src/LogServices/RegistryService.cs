@@ -12,7 +12,9 @@ namespace LogServices
     public enum InstallationTypeEnum
     {
         NotInitialized, Server, ServerRR, ZentraleRVS, SatRvs, SatDiag, Aussenstelle, RVSAussenstelle,
-        HO, Labor, Sbay, Velnevia, ReychsVerwaltung, SimulatorPC, Testsystem, Production
+        Labor, Sbay, Velnevia, ReychsVerwaltung, SimulatorPC, Testsystem, Production,
+        /// <summary>The hand-over dialogs' name of the central installation.</summary>
+        HO = ZentraleRVS
     }
 
     public interface IRegistryService
