@@ -54,11 +54,12 @@ namespace RVSCockpit.Models
             //Encrypt: convert salted data to utf8 byte array and pass it to SHA265Managed object.
             //CAUTION! The SHA256Managed object is IDisposable!
             byte[] utf8text = Encoding.UTF8.GetBytes(sData);
-            SHA256Managed sha256 = new SHA256Managed();
-
-            //Convert encrypted result to Base64 String and pass it to please-store-me method :-)
-            string hashData = Convert.ToBase64String(sha256.ComputeHash(utf8text));
-            return hashData;
+            using (SHA256Managed sha256 = new SHA256Managed())
+            {
+                //Convert encrypted result to Base64 String and pass it to please-store-me method :-)
+                string hashData = Convert.ToBase64String(sha256.ComputeHash(utf8text));
+                return hashData;
+            }
         }
 
     }

@@ -1,7 +1,9 @@
 using RVSCockpit.DAL.BackupRestore;
 using RVSCockpit.DAL.Services;
 using RVSCockpit.ViewModels.RVSBackup;
+using RVSCockpit.ViewModels.ModalDialogs;
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -49,6 +51,42 @@ namespace RVSCockpit.Tests
             Assert.Equal(CompletedState.Failed, result.State);
             Assert.Empty(Directory.GetFiles(target));
             Assert.Null(env.Settings.LastBackup);
+
+            // Without the previous database the zip step fails: only the backup's own files go.
+            File.WriteAllText(env.Settings.RvsDbFullPath, "database");
+            var unrelated = Path.Combine(LogServices.RegistryService.GetTempPath(), "unrelated.txt");
+            File.WriteAllText(unrelated, "kept");
+            result = new Backup().Run(CancellationToken.None, new BackupArg { PathToBackup = target });
+            Assert.Equal(CompletedState.Failed, result.State);
+            Assert.True(File.Exists(unrelated));
+            Assert.Empty(Directory.GetFiles(target));
+
+            // A failed zip puts an earlier archive of the same name back.
+            var archive = Path.Combine(env.BasePath, "out.zip");
+            File.WriteAllText(archive, "earlier archive");
+            result = new ZipWrapper().Run(CancellationToken.None, new ZipArgs { ZipFilename = archive, FilesToZip = Files4Zip.Create(env.Settings.RvsAltFullPath) });
+            Assert.Equal(CompletedState.Failed, result.State);
+            Assert.Equal("earlier archive", File.ReadAllText(archive));
+        }
+
+        [Fact]
+        public void BackupFromTheScreenClearsItsCommentOnTheScreen()
+        {
+            var env = new TestEnvironment();
+            File.WriteAllText(env.Settings.RvsDbFullPath, "database");
+            File.WriteAllText(env.Settings.RvsAltFullPath, "previous database");
+            env.Settings.PathToBackup = Directory.CreateDirectory(Path.Combine(env.BasePath, "usb")).FullName;
+            env.Container.RegisterInstance<IModalProgessWorkerView>("ModalProgessView", new ProgressRunsToTheEnd());
+            var screen = env.Container.Resolve<BackupRestoreViewmodel>();
+            screen.Comment = "vor dem Update";
+            var changed = new List<string>();
+            screen.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
+
+            screen.DoBackupCommand.Execute();
+
+            Assert.Single(screen.BackupItemList);
+            Assert.Equal("", screen.Comment);
+            Assert.Contains(nameof(screen.Comment), changed);
         }
     
         [Fact]

@@ -201,5 +201,45 @@ namespace RVSCockpit.Tests
             Assert.True(branch.Settings.DoIHaveDbOwnership());
             Assert.Equal("Weitergabe an Nordreych zurückgesetzt.", message);
         }
+
+        [Fact]
+        public void HolderMissingFromTheListStopsNeitherAResetNorATakeOver()
+        {
+            Export(central, branch);
+            branch.Settings.CurrentDbOwnerGuid = Guid.NewGuid();
+            branch.Activate();
+            branch.AnswerPopups();
+            var launch = branch.Container.Resolve<LaunchRVSViewmodel>();
+
+            launch.ResetExportCommand.Execute().Wait();
+            Assert.True(branch.Settings.DoIHaveDbOwnership());
+
+            branch.Settings.CurrentDbOwnerGuid = Guid.NewGuid();
+            TakeOver(branch, zip, "geheim123");
+            Assert.Equal("central database", File.ReadAllText(branch.Settings.RvsDbFullPath));
+        }
+
+        [Fact]
+        public void ArchiveThatIsNoHandOverIsRefused()
+        {
+            var other = Path.Combine(branch.BasePath, "other.zip");
+            File.WriteAllText(Path.Combine(branch.BasePath, "readme.txt"), "no database");
+            using (var archive = new Ionic.Zip.ZipFile())
+            {
+                archive.AddFile(Path.Combine(branch.BasePath, "readme.txt"), "");
+                archive.Save(other);
+            }
+            branch.Activate();
+            Assert.Null(ImportRVS15.ExtractExportIdFromZip(other, "geheim123"));
+            var result = branch.Container.Resolve<ImportRVS15>().Run(CancellationToken.None, new ImportRVS15Arg { Password = "geheim123", ImportZipFilename = other });
+            Assert.Equal(CompletedState.Failed, result.State);
+            Assert.Equal("Entpacken fehlgeschlagen. Weitere Info im Log", result.FinishMessage);
+            Assert.Equal("branch database", File.ReadAllText(branch.Settings.RvsDbFullPath));
+
+            branch.AnswerPopups().PickedFiles.Enqueue(Path.Combine(branch.BasePath, "readme.txt"));
+            var dialog = branch.Container.Resolve<ImportDialogViewmodel>();
+            dialog.FileSelectCommand.Execute();
+            Assert.Equal(InfoTypes.Error, dialog.Message.Type);
+        }
     }
 }

@@ -28,6 +28,8 @@ namespace RVSCockpit.Tests
 
         public string Root { get; }
         public string BaseUrl { get; }
+        /// <summary>Answers every request with the whole file, as a server does that can't resume.</summary>
+        public bool IgnoresRanges { get; set; }
 
         private void Serve()
         {
@@ -44,7 +46,7 @@ namespace RVSCockpit.Tests
                     continue;
                 }
                 var bytes = File.ReadAllBytes(file);
-                var range = context.Request.Headers["Range"];
+                var range = IgnoresRanges ? null : context.Request.Headers["Range"];
                 var from = range == null ? 0 : int.Parse(range.Substring("bytes=".Length).TrimEnd('-'));
                 if (range != null) context.Response.StatusCode = 206;
                 context.Response.ContentLength64 = bytes.Length - from;

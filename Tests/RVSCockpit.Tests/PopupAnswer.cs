@@ -1,7 +1,8 @@
 /*
  * The dialogs' WPF views don't run here: this dialog service shows a popup the way the program's
  * does, minus the views, by activating the popup's own view model (XView has XViewmodel) and
- * letting the test press its buttons; a file dialog answers with the next file the test picks.
+ * letting the test press its buttons; a file dialog answers with the next file the test picks,
+ * and is cancelled where the test picks null.
  * Modal windows are answered the same way: the test presses the dialog view model's buttons, and
  * the progress window runs its worker to the end.
  */
@@ -39,7 +40,9 @@ namespace RVSCockpit.Tests
 
         private bool Pick(IFileDialog dialog)
         {
-            dialog.FileName = PickedFiles.Dequeue();
+            var file = PickedFiles.Dequeue();
+            if (file == null) return false;
+            dialog.FileName = file;
             return true;
         }
 

@@ -1,5 +1,6 @@
 using LogServices;
 using RVSCockpit.ViewModels.Settings;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Unity;
@@ -41,6 +42,10 @@ namespace RVSCockpit.Tests
             var (atBranch, branchDialogs) = Open(branch);
             branchDialogs.Answer = popup => ((InstallTypePopUpViewmodel)popup).SaveCommand.Execute();
             atBranch.SetupCommand.Execute();
+            // A bind whose binding file is not saved leaves the branch free to bind with the same file.
+            branchDialogs.PickedFiles.Enqueue(tokenFile);
+            branchDialogs.PickedFiles.Enqueue(null);
+            atBranch.BindToZentraleCommand.Execute();
             branchDialogs.PickedFiles.Enqueue(tokenFile);
             branchDialogs.PickedFiles.Enqueue(bindFile);
             atBranch.BindToZentraleCommand.Execute();
@@ -63,6 +68,10 @@ namespace RVSCockpit.Tests
             var row = Assert.Single(atCentral.RVSInstances);
             Assert.Equal(branch.Settings.Reych.MyInstance.InstanceGuid, row.InstanceGuid);
             Assert.True(central.Settings.DoIHaveDbOwnership());
+            var changed = new List<string>();
+            atCentral.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
+            central.Settings.Save();
+            Assert.Contains(nameof(atCentral.RVSInstances), changed);
 
             centralDialogs.Answer = popup => ((RVSCockpit.ViewModels.PopupOverlay.MessagePopupViewmodel)popup).OKCommand.Execute();
             ((System.Windows.Input.ICommand)atCentral.DeleteCommand).Execute(row);

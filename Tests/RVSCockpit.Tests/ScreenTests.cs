@@ -51,10 +51,21 @@ namespace RVSCockpit.Tests
             var env = new TestEnvironment();
             var appSettings = env.Container.Resolve<AppSettingsViewmodel>();
 
+            bool? shown = null;
+            appSettings.PropertyChanged += (sender, e) => shown = appSettings.Check4UpdateAtStartup;
             appSettings.Check4UpdateAtStartup = false;
+            Assert.Equal(false, shown);
             appSettings.SaveCommand.Execute();
 
             Assert.False(new SettingsManager(env.Registry).CheckForUpdateAtStartup);
+
+            var activated = false;
+            appSettings.IsActiveChanged += (sender, e) => activated = true;
+            var requeried = false;
+            appSettings.ShowUpdatePopupCommand.CanExecuteChanged += (sender, e) => requeried = true;
+            appSettings.IsActive = true;
+            Assert.True(activated);
+            Assert.True(requeried);
         }
 
         [Fact]
@@ -67,6 +78,7 @@ namespace RVSCockpit.Tests
 
             Assert.Equal("Keine Internetverbindung.", statusBar.InfoText);
             Assert.Equal(InfoTypes.Warning, statusBar.InfoType);
+            Assert.Equal("Einer tuts", new InfoAndMessageDesignVM().LoggedInInfo);
         }
     }
 }

@@ -8,7 +8,10 @@ using RVSCockpit.Models.RVS15Version;
 using RVSCockpit.ViewModels.PopupOverlay;
 using RVSCockpit.ViewModels.Settings;
 using SettingsService;
+using Infrastructure.Constants;
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
@@ -96,8 +99,14 @@ namespace RVSCockpit.Tests
 
             env.Settings.ProductionServer = "http://localhost:1";
             File.Delete(Path.Combine(Path.GetTempPath(), "VersionAussenstelle.xml"));
+            var changed = new List<string>();
+            about.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
+            var activated = false;
+            about.IsActiveChanged += (sender, e) => activated = true;
             about.IsActive = true;
             Assert.Equal("Versionsabfrage nicht möglich. Fehler bei der Abfrage.", about.Productversion);
+            Assert.Contains(nameof(about.Productversion), changed);
+            Assert.True(activated);
         }
 
         [Fact]
@@ -111,6 +120,7 @@ namespace RVSCockpit.Tests
 
             Assert.Equal("99.0.0.0", shown.Version.NextVersion.Value);
             Assert.True(shown.IsDownLoadEnabled);
+            Assert.IsType<LocalizedEnumConverter>(TypeDescriptor.GetConverter(shown.Importance));
         }
 
         [Fact]
@@ -129,6 +139,30 @@ namespace RVSCockpit.Tests
 
             Assert.Equal(setup, File.ReadAllText(target));
             Assert.Equal(CockpitUpdateInfo.InstallationStatus.InstallationRequired, CockpitUpdateInfo.GetInstallationStatus(versionInfo));
+
+            // A server that sends the whole file again: the progress counts it once.
+            File.Delete(target);
+            File.WriteAllText(RestartableFileDownloadAsync.GetPathPartFileName(target), setup.Substring(0, 40000));
+            long total = 0;
+            download.ProgressChanged += (sender, progress) => total = progress.TotalBytesToReceive;
+            server.IgnoresRanges = true;
+            try { download.DownloadFile(CancellationToken.None, versionInfo); }
+            finally { server.IgnoresRanges = false; }
+            Assert.Equal(setup, File.ReadAllText(target));
+            Assert.Equal(setup.Length, total);
+        }
+
+        [Fact]
+        public void DownloadThatFailsIsNotReportedAsFinished()
+        {
+            var download = env.Container.Resolve<DownloadFileAsync>();
+            WorkerCompletedResult completed = null;
+            download.OnCompleted += (sender, result) => completed = result;
+
+            var state = download.Run(CancellationToken.None, new DownloadFileArgs { DownloadUrl = server.BaseUrl + "/cockpit/Missing.msi", DestinationFilename = Path.Combine(env.BasePath, "Missing.msi") }).State;
+
+            Assert.Equal(CompletedState.Failed, state);
+            Assert.Equal(CompletedState.Failed, completed.State);
         }
 
         [Fact]
@@ -180,6 +214,11 @@ namespace RVSCockpit.Tests
             Assert.Equal(CompletedState.Finished, result.State);
             Assert.Equal("old installation", File.ReadAllText(env.Settings.RvsDbFullPath));
             Assert.Equal(DbUpdateInfo.DbUpdateActionEnum.DontCheckForUpdate, ((DbUpdateInfo)result.Payload).RequiredAction);
+
+            // An imported version file is kept with the database.
+            new RvsVersion(new Version(7, 1, 0)).SaveAsCsv(old);
+            Assert.Equal(CompletedState.Finished, env.Container.Resolve<ImportOldRVS15>().Run(CancellationToken.None, new ImportOldRVS15Arg { ImportPath = old }).State);
+            Assert.Equal(new Version(7, 1, 0), RvsVersion.ReadFromCsv(env.Registry.RVSPath).Version);
         }
 
         /// <summary>Installed 7.2.3 with its database; the server offers 7.3.0, zipped with the password the update view model uses.</summary>
@@ -226,6 +265,9 @@ namespace RVSCockpit.Tests
 
             Assert.Equal(CompletedState.Finished, result.State);
             Assert.Equal("new database", File.ReadAllText(env.Settings.RvsDbFullPath));
+            var empty = Path.Combine(env.BasePath, "empty.fmpur");
+            File.WriteAllText(empty, "");
+            Assert.Equal(CompletedState.Finished, env.Container.Resolve<FileHash>().Run(CancellationToken.None, new FileHashArg { FileToHash = empty }).State);
             Assert.Equal("old database", File.ReadAllText(env.Settings.RvsAltFullPath));
             Assert.Equal(new Version(7, 3, 0), RvsUpdate.ReadFromCsv(env.Registry.RVSPath).Version);
         }

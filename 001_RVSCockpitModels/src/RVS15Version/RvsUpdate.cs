@@ -22,7 +22,7 @@ namespace RVSCockpit.Models.RVS15Version
     public class RvsUpdate
     {
         private const string pattern = "dd.MM.yyyy";
-        private const string patternTs = "yyyy-MM-dd hh:mm:ss,fff";
+        private const string patternTs = "yyyy-MM-dd HH:mm:ss,fff";
 
         public RvsUpdate()
         {
@@ -204,8 +204,8 @@ namespace RVSCockpit.Models.RVS15Version
                 Major.Quote(),
                 Minor.Quote(),
                 Build.Quote(),
-                LastRvsUpdateDate.ToShortDateString().Quote(),
-                LastRvsDatenUpdateDate.ToShortDateString().Quote(),
+                LastRvsUpdateDate.ToString(pattern, CultureInfo.InvariantCulture).Quote(),
+                LastRvsDatenUpdateDate.ToString(pattern, CultureInfo.InvariantCulture).Quote(),
                 RvsDbUpdate && !IsTestEnvironment ? "1" : "0",
                 RvsDbDatenUpdate && !IsTestEnvironment ? "1" : "0",
                 IsTestEnvironment ? "1" : "0"

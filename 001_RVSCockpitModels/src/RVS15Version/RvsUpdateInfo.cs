@@ -4,6 +4,7 @@ using System.Xml.Serialization;
 namespace RVSCockpit.Models.RVS15Version
 {
     using System;
+    using System.Globalization;
     using System.IO;
     using System.Runtime.CompilerServices;
     using System.Security.Cryptography;
@@ -106,8 +107,9 @@ namespace RVSCockpit.Models.RVS15Version
 
         private string GetString()
         {
-            string res = $"{Id}{RvsDbVersion}{RvsDbDate:G}{RvsDatenDbDate:G}{CreatedTimeStamp}{DownloadUrlToDb}{RvsFileHash}{RvsDatenFileHash}{ReychsSpezifisch}{ReychsNr:D3}{Comment}";
-            return res;
+            // Dates are written the German way on every machine, so the hash doesn't depend on its culture.
+            FormattableString res = $"{Id}{RvsDbVersion}{RvsDbDate:G}{RvsDatenDbDate:G}{CreatedTimeStamp}{DownloadUrlToDb}{RvsFileHash}{RvsDatenFileHash}{ReychsSpezifisch}{ReychsNr:D3}{Comment}";
+            return res.ToString(new CultureInfo("de-DE"));
         }
 
         /// <summary>
@@ -194,11 +196,12 @@ namespace RVSCockpit.Models.RVS15Version
             //Encrypt: convert salted data to utf8 byte array and pass it to SHA265Managed object.
             //CAUTION! The SHA256Managed object is IDisposable!
             byte[] utf8Text = Encoding.UTF8.GetBytes(sData);
-            SHA256Managed sha256 = new SHA256Managed();
-
-            //Convert encrypted result to Base64 String and pass it to please-store-me method :-)
-            string hashData = Convert.ToBase64String(sha256.ComputeHash(utf8Text));
-            return hashData;
+            using (SHA256Managed sha256 = new SHA256Managed())
+            {
+                //Convert encrypted result to Base64 String and pass it to please-store-me method :-)
+                string hashData = Convert.ToBase64String(sha256.ComputeHash(utf8Text));
+                return hashData;
+            }
         }
     }
 }

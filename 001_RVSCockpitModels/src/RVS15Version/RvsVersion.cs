@@ -24,7 +24,7 @@ namespace RVSCockpit.Models.RVS15Version
 
         private const string pattern = "dd.MM.yyyy";
 
-        private const string patternTs = "yyyy-MM-dd hh:mm:ss,fff";
+        private const string patternTs = "yyyy-MM-dd HH:mm:ss,fff";
 
         public RvsVersion()
         {
@@ -226,12 +226,12 @@ namespace RVSCockpit.Models.RVS15Version
                 Major.Quote(),
                 Minor.Quote(),
                 Build.Quote(),
-                LastRvsUpdateDate.ToShortDateString().Quote(),
+                LastRvsUpdateDate.ToString(pattern, CultureInfo.InvariantCulture).Quote(),
                 AvsApiVersion.Quote(),
-                LastGesamtAuszugDatum.ToShortDateString().Quote(),
-                LastDeltaAuszugDatum.ToShortDateString().Quote(),
-                LastGesamtAuszug.ToString(patternTs).Quote(),
-                LastDeltaAuszug.ToString(patternTs).Quote()
+                LastGesamtAuszugDatum.ToString(pattern, CultureInfo.InvariantCulture).Quote(),
+                LastDeltaAuszugDatum.ToString(pattern, CultureInfo.InvariantCulture).Quote(),
+                LastGesamtAuszug.ToString(patternTs, CultureInfo.InvariantCulture).Quote(),
+                LastDeltaAuszug.ToString(patternTs, CultureInfo.InvariantCulture).Quote()
             };
             string message = string.Join(",", parts);
 

@@ -144,7 +144,8 @@ namespace RVSCockpit.ViewModels.InfoAndMessage
         /// Truncates the percentage to a whole number and updates the UI only when that number
         /// changes: 42.3 and 42.9 both give 42, so only the first one updates, and 43.1 updates
         /// again. The tooltip divides by 100 for the P2 format, so 42.3 shows as 42.30 % in the
-        /// current culture, and a remaining time of 3 minutes 7 seconds reads 03:07.
+        /// current culture. A remaining time of 3 minutes 7 seconds reads 03:07, and one of 1 hour
+        /// 15 minutes 7 seconds reads 75:07.
         /// </summary>
         private void RestartableDownload_ProgressChanged(object sender, DAL.WebServices.DownloadProgressChangedEventArgs e)
         {
@@ -155,7 +156,7 @@ namespace RVSCockpit.ViewModels.InfoAndMessage
                 uiDispatcher.Invoke(() =>
                 {
                     this.Progress = e.ProgressPercentage;
-                    string restdauer = $"{e.TimeLeft.Minutes:D2}:{e.TimeLeft.Seconds:D2}";
+                    string restdauer = $"{(int)e.TimeLeft.TotalMinutes:D2}:{e.TimeLeft.Seconds:D2}";
                     this.ProgressToolTip = $"{e.ProgressPercentage/100f:P2}, Restdauer {restdauer} ";
                 });
             }
@@ -204,11 +205,13 @@ namespace RVSCockpit.ViewModels.InfoAndMessage
        
         /// <summary>
         /// Rebuilt on every read from the current settings and registry, in the same form as the
-        /// constructor's loggedInInfo, for example ServerRR(Burckhardia).
+        /// constructor's loggedInInfo, for example ServerRR(Burckhardia); without services, as in
+        /// the designer, loggedInInfo itself.
         /// </summary>
         public string LoggedInInfo
         {
             get {
+                if (settings == null || registry == null) return loggedInInfo;
                 string rittername = this.settings.Reych?.MyInstance?.Rittername;
                 string result = $"{registry.InstallationType}({rittername})";
                 return result;

@@ -202,7 +202,7 @@ namespace RVSCockpit.ViewModels.LaunchRVS
             else
                 check2ndPassword = true;
 
-            log.Debug(LogItem.Create($"RevealPassword={RevealPassword}"));
+            log?.Debug(LogItem.Create($"RevealPassword={RevealPassword}"));
         }
 
         /// <summary>

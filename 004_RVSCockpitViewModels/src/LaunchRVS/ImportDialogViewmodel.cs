@@ -180,7 +180,7 @@ namespace RVSCockpit.ViewModels.LaunchRVS
         /// Looks up a stored credential for the instance; if one exists, both password fields are
         /// filled and SavePassword is ticked, and each setter re-evaluates the OK button.
         /// </summary>
-        public RVSInstanceViewmodel RVSInstance { set { _RVSInstance = value; var cred = CredentialUtilHelper.GetCredential(_RVSInstance.GetRVSInstance()); if (cred != null) { Password = cred.Password; Password2 = cred.Password; SavePassword = true; } } get => _RVSInstance; }
+        public RVSInstanceViewmodel RVSInstance { set { _RVSInstance = value; var cred = CredentialUtilHelper.GetCredential(_RVSInstance?.GetRVSInstance()); if (cred != null) { Password = cred.Password; Password2 = cred.Password; SavePassword = true; } } get => _RVSInstance; }
         public bool SavePassword { get => _SavePassword; set { SetProperty(ref _SavePassword, value); OkCommand.RaiseCanExecuteChanged(); } }
         /// <summary>
         /// Computed on each read, so code that changes the credential store raises PropertyChanged
@@ -237,9 +237,19 @@ namespace RVSCockpit.ViewModels.LaunchRVS
 
             // A ZIP archive comment is not encrypted, so it can be shown before any password is
             // entered.
-            using (var zip = ZipFile.Read(PathToExportedRvs))
+            try
             {
-                Comment = zip.Comment;
+                using (var zip = ZipFile.Read(PathToExportedRvs))
+                {
+                    Comment = zip.Comment;
+                }
+            }
+            catch (Exception e)
+            {
+                // A file that is no readable archive is reported, and the dialog stays open.
+                log?.Error(e, LogItem.Create("Fehler beim Lesen des ImportPakets"));
+                Message = new SetMessageEventArgs(InfoTypes.Error, $"Fehler beim Lesen des ImportPakets: {e.Message}");
+                return;
             }
 
             OkCommand.RaiseCanExecuteChanged();

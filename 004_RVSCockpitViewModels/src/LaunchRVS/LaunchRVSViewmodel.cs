@@ -616,7 +616,9 @@ namespace RVSCockpit.ViewModels.LaunchRVS
         // version CSV is missing, the text stays empty.
         this.RvsVersionString = "";
         RvsVersion rvsVersion = this.SetRvsVersionString(args.WorkingDirectory, true, args.Startmode == Startmode.Probierstube);
-        if (rvsVersion != null)
+        // SetRvsVersionString has saved the update record with its trial marker; a fresh one is
+        // written only where the folder has none.
+        if (rvsVersion != null && !RvsUpdate.CsvExists(args.WorkingDirectory))
           new RvsUpdate(rvsVersion).SaveAsCsv(args.WorkingDirectory);
         this.log.Information(LogItem.Create("{@RvsVersion}", (object) rvsVersion));
         this.ev.GetEvent<SetMessageEvent>().Publish(new SetMessageEventArgs(InfoTypes.NONE, ""));
@@ -734,7 +736,7 @@ namespace RVSCockpit.ViewModels.LaunchRVS
     /// </summary>
     private void ResetExportClick()
     {
-      this.dlg.ShowPopup<MessagePopupNotification, MessagePopupConfirmation>("MessagePopupView", new MessagePopupNotification(InfoTypes.QUESTION, "Möchten Sie die Weitergabe der RVS Datenbank an " + this.CurrentOwner.Rittername + " wirklich rückgeängig machen?\nDie weitergegebene Datenbank kann danach nicht mehr zurückgenommen werden.")
+      this.dlg.ShowPopup<MessagePopupNotification, MessagePopupConfirmation>("MessagePopupView", new MessagePopupNotification(InfoTypes.QUESTION, "Möchten Sie die Weitergabe der RVS Datenbank an " + this.CurrentOwner?.Rittername + " wirklich rückgeängig machen?\nDie weitergegebene Datenbank kann danach nicht mehr zurückgenommen werden.")
       {
         Title = "RVS Weitergabe zurücksetzen",
         CancelButton = new ButtonInfo()
@@ -753,7 +755,7 @@ namespace RVSCockpit.ViewModels.LaunchRVS
           return;
         // The name is kept before CurrentOwner is replaced, so the confirmation message can still
         // show who had the database.
-        string rittername = this.CurrentOwner.Rittername;
+        string rittername = this.CurrentOwner?.Rittername;
         this.CurrentOwner = new RVSInstanceViewmodel();
         this.settings.CurrentDbOwnerGuid = this.settings.Reych.MyInstance.InstanceGuid;
         this.settings.ExportTimestamp = DateTime.MinValue;
@@ -769,8 +771,11 @@ namespace RVSCockpit.ViewModels.LaunchRVS
         // The command has no can-execute delegate. Enablement is exposed through the
         // IsWeitergabeEnabled, IsUebernahmeEnabled and IsDbExportResetEnabled flags, which the
         // attached handler recomputes.
-        this._ExportCommand = this._ExportCommand ?? new RelayCommand<RVSInstanceViewmodel>(new Action<RVSInstanceViewmodel>(this.Export2AussenstelleClick));
-        this._ExportCommand.CanExecuteChanged += new EventHandler(this._ExportCommand_CanExecuteChanged);
+        if (this._ExportCommand == null)
+        {
+          this._ExportCommand = new RelayCommand<RVSInstanceViewmodel>(new Action<RVSInstanceViewmodel>(this.Export2AussenstelleClick));
+          this._ExportCommand.CanExecuteChanged += new EventHandler(this._ExportCommand_CanExecuteChanged);
+        }
         return this._ExportCommand;
       }
     }
@@ -917,7 +922,7 @@ namespace RVSCockpit.ViewModels.LaunchRVS
         Password = result.Password,
         ImportZipFilename = result.FileName,
         SavePassword = result.SavePassword,
-        SourceInstance = rvsInstance.GetRVSInstance()
+        SourceInstance = rvsInstance?.GetRVSInstance()
       };
       ImportRVS15 instance1 = ServiceLocator.Current.GetInstance<ImportRVS15>();
       IModalProgessWorkerView progessWorkerView = ServiceLocator.Current.GetInstance<IModalProgessWorkerView>("ModalProgessView");

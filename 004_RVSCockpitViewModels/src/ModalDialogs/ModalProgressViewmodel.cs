@@ -156,6 +156,10 @@ namespace RVSCockpit.ViewModels.ModalDialogs
         /// </summary>
         private CancellationTokenSource cts;
         /// <summary>
+        /// Reset by Run and set when DoWork has left the worker, so an exit can wait for the job.
+        /// </summary>
+        private readonly ManualResetEventSlim jobStopped = new ManualResetEventSlim(true);
+        /// <summary>
         /// The dispatcher of the thread that called Run. Progress and completion messages are
         /// invoked on it.
         /// </summary>
@@ -216,13 +220,13 @@ namespace RVSCockpit.ViewModels.ModalDialogs
         {
             log = _log;
             ev = _ev;
-            // On application exit, a running job is cancelled, and the handler waits on the
-            // token's wait handle for at most 10 * 60 * 1000 = 600000 ms, which is ten minutes.
+            // On application exit, a running job is cancelled, and the handler waits for the job
+            // to stop for at most 10 * 60 * 1000 = 600000 ms, which is ten minutes.
             ev.GetEvent<ExitAppEvent>().Subscribe((obj) => {
                 if (cts != null)
                 {
                     cts.Cancel();
-                    cts.Token.WaitHandle.WaitOne(10 * 60 * 1000);
+                    jobStopped.Wait(10 * 60 * 1000);
                 }
             }
             ) ;
@@ -248,6 +252,7 @@ namespace RVSCockpit.ViewModels.ModalDialogs
             // A new source for each run, so a cancellation from an earlier job does not carry
             // over.
             cts = new System.Threading.CancellationTokenSource();
+            jobStopped.Reset();
             cts.Token.Register(() => log.Information(LogItem.Create("Vorgang wurde abgebrochen.")));
             log.Information(LogItem.Create("Start Workhorse"));
             // Passing false starts with a determinate bar. Worker_Complete is the completion
@@ -275,6 +280,10 @@ namespace RVSCockpit.ViewModels.ModalDialogs
             {
                 e.Result = new WorkerCompletedResult(CompletedState.Cancelled, null, "");
             }
+            finally
+            {
+                jobStopped.Set();
+            }
 
         }
 
@@ -284,9 +293,9 @@ namespace RVSCockpit.ViewModels.ModalDialogs
             log.Information(LogItem.Create("Worker complete"));
 
 
-            // The cast assumes DoWork stored a WorkerCompletedResult, which it does on both of its
-            // paths.
-            var res = (WorkerCompletedResult)e.Result;
+            // DoWork stored a WorkerCompletedResult unless the job threw; then e.Result would
+            // rethrow, and the error becomes a Failed result.
+            var res = e.Error != null ? new WorkerCompletedResult(CompletedState.Failed, null, e.Error.Message) : (WorkerCompletedResult)e.Result;
             IsCancelButtonVisible = false;
             // The Finish button is shown only when the window stays open after completion.
             IsFinishButtonVisible = !WorkHorse.CloseOnComplete;

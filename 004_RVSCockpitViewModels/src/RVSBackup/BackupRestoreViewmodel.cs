@@ -214,10 +214,9 @@ namespace RVSCockpit.ViewModels.RVSBackup
         /// </summary>
         public string Comment
             {
-            // Plain backing field that raises no change notification, unlike the other properties;
-            // read by ExecuteBackupClick and set to empty by BackupComplete.
+            // Read by ExecuteBackupClick and set to empty by BackupComplete, which the view is told.
             get { return _Comment; }
-            set { _Comment = value; }
+            set { SetProperty(ref _Comment, value); }
         }
 
 

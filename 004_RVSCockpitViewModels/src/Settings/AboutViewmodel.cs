@@ -151,7 +151,7 @@ namespace RVSCockpit.ViewModels.Settings
         public VersionInfo VersionInfo
         {
             get { return versionInfo; }
-            set { SetProperty(ref versionInfo, value); }
+            set { SetProperty(ref versionInfo, value); RaisePropertyChanged(nameof(Productversion)); }
         }
 
         /// <summary>
@@ -221,7 +221,8 @@ namespace RVSCockpit.ViewModels.Settings
             get { return _IsActive; }
             set
             {
-                _IsActive = value;
+                if (SetProperty(ref _IsActive, value))
+                    IsActiveChanged(this, EventArgs.Empty);
                 log.Information(LogItem.Create($"Activ={value}"));
                 // Only activation refetches, so each time the tab is shown the version reflects a
                 // fresh query, while deactivation keeps the last VersionInfo.

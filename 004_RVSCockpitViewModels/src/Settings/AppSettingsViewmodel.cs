@@ -142,10 +142,11 @@ namespace RVSCockpit.ViewModels.Settings
             }
             set
             {
-                // Raises the change notification, then copies the value into the settings, which
-                // the getter reads; it is persisted only by the save command.
-                SetProperty(ref _Check4UpdateAtStartup, value);
+                // Copies the value into the settings, which the getter reads, then raises the change
+                // notification; it is persisted only by the save command.
+                _Check4UpdateAtStartup = value;
                 settings.CheckForUpdateAtStartup = _Check4UpdateAtStartup;
+                RaisePropertyChanged();
             }
         }
 
@@ -208,9 +209,10 @@ namespace RVSCockpit.ViewModels.Settings
         public bool IsActive { get => _IsActive;
             set
             {
-                _IsActive = value;
+                if (SetProperty(ref _IsActive, value))
+                    IsActiveChanged(this, EventArgs.Empty);
                 // Re-queries the popup command's predicate whenever the tab's activation changes.
-                this.ShowUpdatePopupCommand.CanExecute();
+                this.ShowUpdatePopupCommand.RaiseCanExecuteChanged();
             }
         }
 

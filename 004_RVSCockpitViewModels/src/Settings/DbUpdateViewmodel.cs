@@ -245,7 +245,7 @@ namespace RVSCockpit.ViewModels.Settings
             get
             {
                 return (this.DbInfo != null &&
-                   (this.DbInfo.RemoteVersion.RvsUpdateStrategy == RvsUpdate.UpdateStrategy.DatenUpdate ||
+                   (this.DbInfo.RemoteVersion?.RvsUpdateStrategy == RvsUpdate.UpdateStrategy.DatenUpdate ||
                    this.DbInfo.RemoteVersion?.RvsUpdateStrategy == RvsUpdate.UpdateStrategy.Data14Update)) ?
                     YesNo.Yes : YesNo.No;
             }
@@ -274,8 +274,10 @@ namespace RVSCockpit.ViewModels.Settings
             set
             {
                 // Plain assignment without SetProperty: every assignment of true triggers a full
-                // refresh, even when the tab was already active.
+                // refresh, even when the tab was already active; a change is announced.
+                var changed = this._IsActive != value;
                 this._IsActive = value;
+                if (changed) IsActiveChanged(this, EventArgs.Empty);
                 log.Information(LogItem.Create($"Activ={value}"));
                 if (this._IsActive)
                 {
@@ -1019,7 +1021,7 @@ namespace RVSCockpit.ViewModels.Settings
                 AvsTargetPath = this.settings.AvsUnzipPath
             };
             var res = mv.ShowDialog(worker, args);
-            this.log.Information(LogItem.Create("Import Result: @ModalProgessDialogResult", res));
+            this.log.Information(LogItem.Create("Import Result: {@ModalProgessDialogResult}", res));
             // The info is reloaded only on success; the commands are re-queried in every case.
             if (res.Result == CompletedState.Sucess)
             {

@@ -33,7 +33,7 @@ namespace RVSCockpit.ViewModels.Settings
 
         private bool CanSaveExecute()
         {
-            switch (registry.InstallationType)
+            switch (SelectedInstallationType)
             {
                 case InstallationTypeEnum.NotInitialized:
                     IsSaveEnabled = false;

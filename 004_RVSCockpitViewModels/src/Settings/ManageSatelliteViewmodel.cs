@@ -120,11 +120,12 @@ namespace RVSCockpit.ViewModels.Settings
             });
 
             // Swaps in the published settings object and rebuilds the rows through the backing
-            // field, so HeaderSort is not reset and only ReychsInstanz raises change notification.
+            // field, so HeaderSort is not reset; ReychsInstanz and the rows raise change notification.
             ev.GetEvent<SettingsUpdatedEvent>().Subscribe(arg => {
                 settings = arg.Settings;
                 var instances = RVSInstanceViewmodels.GetRVSInstances(settings, registry);
                 _RVSInstances = new ObservableCollection<RVSInstanceViewmodel>(instances);
+                RaisePropertyChanged(nameof(RVSInstances));
 
                 RaisePropertyChanged("ReychsInstanz");
             });
@@ -480,21 +481,10 @@ namespace RVSCockpit.ViewModels.Settings
                 // The own instance is read before any change; it must already exist from setup,
                 // because its names are used for the answer file.
                 var me = settings.Reych.MyInstance;
-                // The Reych is adopted only when its guid differs from the stored one. If the file
-                // holds the guid already stored, nothing is saved, no .rvsBind is written and an
-                // error is shown.
+                // The Reych is adopted only when its guid differs from the stored one and a binding
+                // file is saved. If the file holds the guid already stored, nothing is saved, no
+                // .rvsBind is written and an error is shown.
                 if (settings.Reych.ReychsGuid != reychsToken.Data.ReychsGuid) {
-                    settings.Reych.ReychsGuid = reychsToken.Data.ReychsGuid;
-                    settings.Reych.Reychsname = reychsToken.Data.ReychsName;
-                    settings.Reych.Reychsnummer = reychsToken.Data.Reychsnummer;
-                    // The central becomes this branch's instance under the Reych guid and holds the
-                    // database, so the branch can take over its hand-over.
-                    settings.Reych.AddRVS(new RVSInstance(reychsToken.Data.ReychsGuid, InstallationTypeEnum.ZentraleRVS, reychsToken.Data.Reychsnummer.ToString(), reychsToken.Data.ReychsName));
-                    settings.CurrentDbOwnerGuid = reychsToken.Data.ReychsGuid;
-                    // Saved before the save dialog opens, so cancelling that dialog keeps the new
-                    // Reych but produces no binding file.
-                    settings.Save();
-
                     saveDlg.DefaultExt = RVSLinkExt;
                     saveDlg.Filter = RVSLinkFilter;
                     saveDlg.InitialDirectory = GetExportImportDirectory();
@@ -503,6 +493,17 @@ namespace RVSCockpit.ViewModels.Settings
                     saveDlg.FileName = System.IO.Path.ChangeExtension(Environment.MachineName, RVSLinkExt);
                     rslt = dlg.ShowSaveFileDialog(saveDlg);
                     if (rslt == true) {
+                        settings.Reych.ReychsGuid = reychsToken.Data.ReychsGuid;
+                        settings.Reych.Reychsname = reychsToken.Data.ReychsName;
+                        settings.Reych.Reychsnummer = reychsToken.Data.Reychsnummer;
+                        // The central becomes this branch's instance under the Reych guid and holds the
+                        // database, so the branch can take over its hand-over.
+                        settings.Reych.AddRVS(new RVSInstance(reychsToken.Data.ReychsGuid, InstallationTypeEnum.ZentraleRVS, reychsToken.Data.Reychsnummer.ToString(), reychsToken.Data.ReychsName));
+                        settings.CurrentDbOwnerGuid = reychsToken.Data.ReychsGuid;
+                        // Saved only once the binding file is chosen, so cancelling that dialog
+                        // leaves the branch unbound and the same file can be read again.
+                        settings.Save();
+
                         // The answer holds the imported ReychsToken unchanged together with this
                         // branch's guid, type and names, stamped with the current local time.
                         ResponseData data = new ResponseData() {

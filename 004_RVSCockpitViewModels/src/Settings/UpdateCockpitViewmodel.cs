@@ -121,6 +121,9 @@ namespace RVSCockpit.ViewModels.Settings
         }
         private void DoDownload()
         {
+            // A download that is still running is neither started twice nor loses its token.
+            if (downloadThread != null && downloadThread.IsAlive)
+                return;
             nameOfDownloadFile = string.Empty;
             var downloadDir = settings.RvsCockpitDownloadPath;
             tokenSource = new CancellationTokenSource();
@@ -171,18 +174,22 @@ namespace RVSCockpit.ViewModels.Settings
         private void DownloadCockpit_Completed(object sender, DownloadCompletedEventArgs e)
         {
             log.Information(LogItem.Create("{@DownloadCompletedEventArgs}", e));
-            DownloadVm.IsProgressVisible = false;
-            InstallStatus = CockpitUpdateInfo.GetInstallationStatus(Version);
-
-            tokenSource = null;
-
-            if (e.CompletionCode == RvsCockpitDownloadFileCompletedEventArgs.CompletionCode.Fertig)
+            // Raised on the download thread, so the UI is updated through the dispatcher.
+            this.uiDispatcher.Invoke((Action) (() =>
             {
-                MessageBoxService.Show("Herunterladen der RVS-Cockpit Aktualisierung ist abgeschlossen und kann jetzt installiert werden.");
-                nameOfDownloadFile = e.FileName;
-            }
+                DownloadVm.IsProgressVisible = false;
+                InstallStatus = CockpitUpdateInfo.GetInstallationStatus(Version);
 
-            CmdInstallRVS.RaiseCanExecuteChanged();
+                tokenSource = null;
+
+                if (e.CompletionCode == RvsCockpitDownloadFileCompletedEventArgs.CompletionCode.Fertig)
+                {
+                    MessageBoxService.Show("Herunterladen der RVS-Cockpit Aktualisierung ist abgeschlossen und kann jetzt installiert werden.");
+                    nameOfDownloadFile = e.FileName;
+                }
+
+                CmdInstallRVS.RaiseCanExecuteChanged();
+            }));
         }
 
 

@@ -1,17 +1,17 @@
 /*
- * Holds a converter class whose constructor accepts a Type without storing it, plus a nested
- * two-member UpdateImportance enum tagged with that converter.
+ * Holds the enum type converter, which a type descriptor or binding builds with the enum's type,
+ * plus a nested UpdateImportance enum tagged with that converter.
  */
 using System;
 using System.ComponentModel;
 
 namespace Infrastructure.Constants
 {   
-    public class LocalizedEnumConverter
+    public class LocalizedEnumConverter : EnumConverter
     {
         
 
-        public LocalizedEnumConverter(Type type)
+        public LocalizedEnumConverter(Type type) : base(type)
         {
            
         }

@@ -58,7 +58,7 @@ namespace RVSCockpit.DAL.BackupRestore
             DriveInfo backupDrive = new DriveInfo(arg.PathToBackup);
             // wir zippen rvs.fmpur und rvsAlt.fmpur, reservieren 20% für Verzeichniseinträge, Overhead, etc.
             // da zipfile nicht im Voraus weiß wie groß es wird.
-            long minFreeSpace = Math.Max((rvsSize * 4) / 5, 209715200L);
+            long minFreeSpace = Math.Max((rvsSize * 6) / 5, 209715200L);
             // TotalFreeSpace is all free space on the drive, not the amount left to the current
             // user under disk quotas.
             long freeSpace = backupDrive.TotalFreeSpace;
@@ -111,7 +111,7 @@ namespace RVSCockpit.DAL.BackupRestore
                 {
                     // Zipdatei löschen bei allen Fehlschlägen
                     FileService.Delete(fnBackupId);
-                    FileService.DeleteFilesAndFoldersRecursively(Path.GetDirectoryName(fnBackupZipLocal));
+                    FileService.Delete(fnBackupZipLocal);
                     log.Error("{@WorkerCompletedResult}", zipAboutResult);
                     return zipAboutResult;  // Weiterverarbeitung macht keinen Sinn
                 }
@@ -135,7 +135,7 @@ namespace RVSCockpit.DAL.BackupRestore
                 if (copyFileResult.State != CompletedState.Finished)
                 {
                     FileService.Delete(fnBackupId);
-                    FileService.DeleteFilesAndFoldersRecursively(fnBackupZipLocal);
+                    FileService.Delete(fnBackupZipLocal);
                     FileService.Delete(fnBackupZipUsb);
                 }
                 else

@@ -35,8 +35,9 @@ namespace RVSCockpit.DAL.ImportExportDAL
     public class ImportRVS15 : ProgressWorker
     {
         /// <summary>
-        /// Returns null when the password is wrong. The ID file is extracted into the temp path and
-        /// read, then every file and folder in that temp path is deleted.
+        /// Returns null when the password is wrong or the archive holds no ID file. The ID file is
+        /// extracted into the temp path and read, then every file and folder in that temp path is
+        /// deleted.
         /// </summary>
         public static ExportId ExtractExportIdFromZip(string fnZip, string password)
         {
@@ -48,6 +49,7 @@ namespace RVSCockpit.DAL.ImportExportDAL
                 try
                 {
                     // A bare name at the archive root, the way ZipWrapper stores its files.
+                    if (!zip.ContainsEntry("ExportId.xml")) return null;
                     zip["ExportId.xml"].ExtractWithPassword(tmpPath, ExtractExistingFileAction.OverwriteSilently, password);
                 }
                 catch (BadPasswordException)
@@ -121,10 +123,11 @@ namespace RVSCockpit.DAL.ImportExportDAL
                     }
                 }
             }
-            catch (System.ArgumentException aex)
+            catch (System.Exception aex)
             {
+                // The failure is handled like a failed extraction, so the ".save" files are moved back.
                 log.Error(aex, LogItem.Create("UnzipError"));
-                return new WorkerCompletedResult(CompletedState.Failed, null, $"{aex.Message}");
+                unzipResult = new WorkerCompletedResult(CompletedState.Failed, null, $"{aex.Message}");
             }
 
             // A null result, from a cancel before unzipping, does not count as failed; the cancel

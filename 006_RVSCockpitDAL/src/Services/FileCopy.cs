@@ -2,10 +2,11 @@
  * Copies a list of files block by block as a ProgressWorker, raising a progress event after each
  * written block and checking the token for cancellation. For each entry whose source is not kept,
  * it records a cleanup entry; when DeleteIfExists is set, it first moves an existing destination
- * aside as "<dest>.temp". After all files, a cancelled run deletes those destinations and moves
- * the parked files back. A finished run deletes the parked files and copies the source creation
- * and write times onto the destinations. FileCopyArg describes one copy, and FileCopyList collects
- * them as the work argument.
+ * aside as "<dest>.temp". A cancel stops the list; a cancelled run, or one that an IO error
+ * stopped, deletes those destinations and the unfinished copy and moves the parked files back. A
+ * finished run deletes the parked files and copies the source creation and write times onto the
+ * destinations. FileCopyArg describes one copy, and FileCopyList collects them as the work
+ * argument.
  */
 using System;
 using System.Collections.Generic;
@@ -45,90 +46,109 @@ namespace RVSCockpit.DAL.Services
             byte[] transferBuffer = new byte[BlockSize];
             var cleanups = new List<FileCopyCleanup>();
 
-            foreach (var copyArg in files)
+            // The destination being written, and one an error kept from being written, for the
+            // cleanup of a run that stops early.
+            string written = null, refused = null;
+            Exception error = null;
+            try
             {
-                var srcFilename = copyArg.SourceFilename;
-                var destFilename = copyArg.DestinationFilename;
-
-                bool exists = false;
-                // Only entries whose source is not kept get a cleanup record, so only their
-                // destinations are restored on cancel or stamped with source times on success.
-                if (!copyArg.KeepSourceFile)
+                foreach (var copyArg in files)
                 {
-                    var cleanup = new FileCopyCleanup
-                    {
-                        DeleteIfExists = copyArg.DeleteIfExists,
-                        DestFilename = destFilename,
-                        SourceFilename = srcFilename
-                    };
-                    if (copyArg.DeleteIfExists && FileService.Exists(destFilename))
-                    {
-                        // An existing destination is moved aside rather than deleted, so a
-                        // cancelled run can put it back. A stale ".temp" file from an earlier run
-                        // is deleted first.
-                        var tmpDest = destFilename + ".temp";
-                        FileService.Delete(tmpDest);
-                        exists = true;
-                        cleanup.TmpFilename = tmpDest;
-                        FileService.Move(destFilename, tmpDest);
-                    }
-                    cleanups.Add(cleanup);
-                }
+                    var srcFilename = copyArg.SourceFilename;
+                    var destFilename = copyArg.DestinationFilename;
 
-                using (FileStream Input = new FileStream(srcFilename, FileMode.Open, FileAccess.Read))
-                {
-                    var fileLength = Input.Length;
-                    // Files over 1 MB are read in full 1 MB blocks, smaller ones in 100 KB blocks,
-                    // e.g. a 250 KB file is read as 100 + 100 + 50 KB.
-                    var tBuffer = (fileLength > BlockSize ? BlockSize : 1024 * 100);
-
-                    log.Information(LogItem.Create($"Processing Source={srcFilename}, Dest={destFilename}, Size={FileSizeConverter.Format(fileLength)}, " +
-                        $"Destination file exists={exists}, Delete={copyArg.DeleteIfExists}"));
-                    // CreateNew throws IOException when the destination still exists, which
-                    // happens if it was present and either DeleteIfExists is false or
-                    // KeepSourceFile is true.
-                    using (var output = new FileStream(destFilename, FileMode.CreateNew, FileAccess.Write))
+                    bool exists = false;
+                    // Only entries whose source is not kept get a cleanup record, so only their
+                    // destinations are restored on cancel or stamped with source times on success.
+                    if (!copyArg.KeepSourceFile)
                     {
-                        int bytesRead = 0;
-                        long totalBytesRead = 0;
-                        while ((bytesRead = Input.Read(transferBuffer, 0, tBuffer)) > 0)
+                        var cleanup = new FileCopyCleanup
                         {
-                            totalBytesRead += bytesRead;
-                            // On cancellation the block just read is not written, and copying of
-                            // this file stops.
-                            if (Token.IsCancellationRequested)
-                                break;
-                            output.Write(transferBuffer, 0, bytesRead);
-
-                            ProgressEventArgs e = new ProgressEventArgs
-                            {
-                                Cancel = false,
-                                BytesProcessed = totalBytesRead,
-                                TotalBytesToProcess = fileLength,
-                                Filename = Path.GetFileName(srcFilename)
-                            };
-                            RaiseProgressChanged(this, e, "Kopiere");
+                            DeleteIfExists = copyArg.DeleteIfExists,
+                            DestFilename = destFilename,
+                            SourceFilename = srcFilename
+                        };
+                        if (copyArg.DeleteIfExists && FileService.Exists(destFilename))
+                        {
+                            // An existing destination is moved aside rather than deleted, so a
+                            // cancelled run can put it back. A stale ".temp" file from an earlier run
+                            // is deleted first.
+                            var tmpDest = destFilename + ".temp";
+                            FileService.Delete(tmpDest);
+                            exists = true;
+                            cleanup.TmpFilename = tmpDest;
+                            FileService.Move(destFilename, tmpDest);
                         }
-
-                        output.Close();
+                        cleanups.Add(cleanup);
                     }
-                    Input.Close();
+
+                    refused = destFilename;
+                    using (FileStream Input = new FileStream(srcFilename, FileMode.Open, FileAccess.Read))
+                    {
+                        var fileLength = Input.Length;
+                        // Files over 1 MB are read in full 1 MB blocks, smaller ones in 100 KB blocks,
+                        // e.g. a 250 KB file is read as 100 + 100 + 50 KB.
+                        var tBuffer = (fileLength > BlockSize ? BlockSize : 1024 * 100);
+
+                        log.Information(LogItem.Create($"Processing Source={srcFilename}, Dest={destFilename}, Size={FileSizeConverter.Format(fileLength)}, " +
+                            $"Destination file exists={exists}, Delete={copyArg.DeleteIfExists}"));
+                        // CreateNew throws IOException when the destination still exists, which
+                        // happens if it was present and either DeleteIfExists is false or
+                        // KeepSourceFile is true.
+                        using (var output = new FileStream(destFilename, FileMode.CreateNew, FileAccess.Write))
+                        {
+                            refused = null;
+                            written = destFilename;
+                            int bytesRead = 0;
+                            long totalBytesRead = 0;
+                            while ((bytesRead = Input.Read(transferBuffer, 0, tBuffer)) > 0)
+                            {
+                                totalBytesRead += bytesRead;
+                                // On cancellation the block just read is not written, and copying of
+                                // this file stops.
+                                if (Token.IsCancellationRequested)
+                                    break;
+                                output.Write(transferBuffer, 0, bytesRead);
+
+                                ProgressEventArgs e = new ProgressEventArgs
+                                {
+                                    Cancel = false,
+                                    BytesProcessed = totalBytesRead,
+                                    TotalBytesToProcess = fileLength,
+                                    Filename = Path.GetFileName(srcFilename)
+                                };
+                                RaiseProgressChanged(this, e, "Kopiere");
+                            }
+
+                            output.Close();
+                        }
+                        Input.Close();
+                    }
+                    // A cancel stops the list here, before the next file is touched.
+                    if (Token.IsCancellationRequested)
+                        break;
+                    written = null;
                 }
             }
-
-
-
-            // A cancelled run removes the destinations and restores the files that were moved
-            // aside, leaving the earlier state in place.
-            if (Token.IsCancellationRequested)
+            catch (Exception ex)
             {
+                log.Error(ex, LogItem.Create("Kopieren fehlgeschlagen"));
+                error = ex;
+            }
+
+            // A cancelled or failed run removes the destinations, the unfinished one too, and
+            // restores the files that were moved aside, leaving the earlier state in place.
+            if (Token.IsCancellationRequested || error != null)
+            {
+                FileService.Delete(written);
                 foreach (var cleanup in cleanups)
                 {
-                    FileService.Delete(cleanup.DestFilename);
+                    if (cleanup.DestFilename != refused)
+                        FileService.Delete(cleanup.DestFilename);
                     if (!string.IsNullOrEmpty(cleanup.TmpFilename))
                         FileService.Move(cleanup.TmpFilename, cleanup.DestFilename);
                 }
-                return new WorkerCompletedResult(CompletedState.Cancelled);
+                return error == null ? new WorkerCompletedResult(CompletedState.Cancelled) : new WorkerCompletedResult(CompletedState.Failed, null, error.Message);
             }
 
             // On success the parked originals are dropped and the source timestamps carried over,

@@ -53,12 +53,15 @@ namespace RVSCockpit.DAL.Services
                         }
                         else
                         {
-                            sha256.TransformBlock(transferBuffer, 0, 10 * 1024 * 1024, transferBuffer, 0);
+                            sha256.TransformBlock(transferBuffer, 0, tBuffer, transferBuffer, 0);
                         }
                         // Progress is reported after each block with the bytes hashed so far
                         // against the file length.
                         RaiseProgressChanged(this, new ProgressEventArgs(cts.IsCancellationRequested, Path.GetFileName(fhArg.FileToHash), fileLength, totalBytesRead), "Prüfe");
                     }
+                    // An empty file has no block that could finish the hash.
+                    if (fileLength == 0)
+                        sha256.TransformFinalBlock(transferBuffer, 0, 0);
 
                 }
                 returnValue = Convert.ToBase64String(sha256.Hash);

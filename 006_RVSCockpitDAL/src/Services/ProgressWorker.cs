@@ -29,7 +29,8 @@ namespace RVSCockpit.DAL.Services
         public delegate void CompletedDelegate(object sender, WorkerCompletedResult args);
 
         /// <summary>
-        /// Both events start with an empty delegate, so raising them needs no null check.
+        /// Both events start with an empty delegate; after Dispose has removed every subscriber
+        /// they are null.
         /// </summary>
         public virtual event ProgressChangedDelegate OnProgressChanged = delegate { };
         public virtual event CompletedDelegate OnCompleted = delegate { };
@@ -54,12 +55,12 @@ namespace RVSCockpit.DAL.Services
         protected void RaiseProgressChanged(object sender, ProgressEventArgs args, string currentStep)
         {
             args.CurrentStep = currentStep;
-            OnProgressChanged(sender, args);
+            OnProgressChanged?.Invoke(sender, args);
         }
 
         protected void RaiseCompletedEvent(object sender, WorkerCompletedResult args)
         {
-            OnCompleted(sender, args);
+            OnCompleted?.Invoke(sender, args);
         }
 
         /// <summary>
@@ -91,13 +92,13 @@ namespace RVSCockpit.DAL.Services
         protected virtual void ClearEvents()
         {
             // Every subscriber, including the initial empty delegate, is removed one by one.
-            Delegate[] fields = OnCompleted.GetInvocationList();
+            Delegate[] fields = OnCompleted?.GetInvocationList() ?? new Delegate[0];
             foreach (CompletedDelegate fi in fields)
             {
                 OnCompleted -= fi;
             }
 
-            fields = OnProgressChanged.GetInvocationList();
+            fields = OnProgressChanged?.GetInvocationList() ?? new Delegate[0];
             foreach (ProgressChangedDelegate fi in fields)
             {
                 OnProgressChanged -= fi;

@@ -83,7 +83,7 @@ namespace RVSCockpit.DAL.Services
             catch (Exception ex)
             {
                 log.Error(ex, LogItem.Create("Unzip"));
-                return new WorkerCompletedResult(CompletedState.Failed, "Entpacken fehlgeschlagen. Weitere Info im Log", "");
+                return new WorkerCompletedResult(CompletedState.Failed, null, "Entpacken fehlgeschlagen. Weitere Info im Log");
             }
             // Every path recorded so far is deleted before the run reports Cancelled.
             if (Token.IsCancellationRequested)

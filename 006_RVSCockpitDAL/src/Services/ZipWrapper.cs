@@ -1,8 +1,8 @@
 /*
  * Builds a zip archive from a list of files as a cancellable worker and reports byte progress
  * under the label "Packe". Before writing, an existing archive of the same name is moved aside to
- * a ".save" file; if the run ends cancelled, the partial archive is deleted and the ".save" file
- * is moved back. A non-empty password switches on WinZip AES-256 encryption. The SaveProgress
+ * a ".save" file; if the run fails or ends cancelled, the partial archive is deleted and the
+ * ".save" file is moved back. A non-empty password switches on WinZip AES-256 encryption. The SaveProgress
  * handler reads the shared Token both to stop the library and to forward progress.
  */
 using System;
@@ -97,11 +97,13 @@ namespace RVSCockpit.DAL.Services
                 {
                     log.Error(ex, LogItem.Create(""));
                 }
+                MoveSaveBack(args.ZipFilename, tempFn);
                 return new WorkerCompletedResult(CompletedState.Failed, null, aex.Message);
             }
             catch (Exception ex)
             {
                 log.Error(ex, LogItem.Create(""));
+                MoveSaveBack(args.ZipFilename, tempFn);
                 return new WorkerCompletedResult(CompletedState.Failed, null, ex.Message);
             }
 
@@ -122,6 +124,17 @@ namespace RVSCockpit.DAL.Services
             }
 
             return new WorkerCompletedResult(CompletedState.Finished, null, "");
+        }
+
+        /// <summary>
+        /// After a failed save the ".save" file, if one was made, takes the archive's name again.
+        /// </summary>
+        private static void MoveSaveBack(string zipFilename, string tempFn)
+        {
+            if (FileService.Exists(tempFn))
+            {
+                FileService.Move(tempFn, zipFilename);
+            }
         }
 
         private void Zipfile_SaveProgress(object sender, SaveProgressEventArgs e)

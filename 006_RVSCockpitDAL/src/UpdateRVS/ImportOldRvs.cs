@@ -64,7 +64,9 @@ namespace RVSCockpit.DAL.UpdateRVS
                 FileService.Delete(getTmpName(file));
             }
             FileService.Delete(settings.RvsUpdateFilename);
-            FileService.Delete(settings.RvsVersionFilename);
+            // A version file left from the replaced database goes; an imported one stays.
+            if (!FileService.Exists(versionFmpRvsFile))
+                FileService.Delete(settings.RvsVersionFilename);
 
             // Liefert die Updateinfo zurück             
             var info = DbUpdateInfoServices.GetUpdateInfo();

@@ -117,11 +117,11 @@ namespace RVSCockpit.DAL.WebServices
             DownloadFileCompletedEventArgs dfa = new DownloadFileCompletedEventArgs()
             {
                 Filename = this.DestinationFilename,
-                StatusCode = DownloadFileCompletedEventArgs.DownloadStatusCode.OK
+                StatusCode = e.Error == null ? DownloadFileCompletedEventArgs.DownloadStatusCode.OK : DownloadFileCompletedEventArgs.DownloadStatusCode.ExceptionOccured
             };
             var workercompleted = new WorkerCompletedResult()
             {
-                State = CompletedState.Finished,
+                State = e.Cancelled ? CompletedState.Cancelled : e.Error != null ? CompletedState.Failed : CompletedState.Finished,
                 Payload = dfa
             };
             log.Information(LogItem.Create("{@CompletedEventArgs}", workercompleted));

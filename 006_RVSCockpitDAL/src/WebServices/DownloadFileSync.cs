@@ -48,8 +48,8 @@ namespace RVSCockpit.DAL.WebServices
                 log?.Error(webEx, LogItem.Create($"Fehler beim Download. Datei: {filename}, Uri: {uri}"));
                 var httpWebResponse = webEx.Response as HttpWebResponse;
 
-                // Maps a 200 or 404 reply to the matching result; a WebException with no HTTP
-                // response gives Error.
+                // Maps a 200 or 404 reply to the matching result; any other reply, or a WebException
+                // with no HTTP response, gives Error.
                 if (httpWebResponse != null)
                 {
                     switch (httpWebResponse.StatusCode)
@@ -59,6 +59,9 @@ namespace RVSCockpit.DAL.WebServices
 
                         case HttpStatusCode.NotFound:
                             return new DownloadFileResponse(DownloadFileResponse.DownloadResultCode.NotFound, webEx.Message);
+
+                        default:
+                            return new DownloadFileResponse(DownloadFileResponse.DownloadResultCode.Error, webEx.Message);
                     }
                 }
                 else

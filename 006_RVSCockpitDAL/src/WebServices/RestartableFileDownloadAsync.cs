@@ -174,6 +174,7 @@ namespace RVSCockpit.DAL.WebServices
                         // reset and the part file is recreated.
                         log.Information(LogItem.Create("Download wird gestartet"));
                         existingLength = 0;
+                        full_file_length = response.ContentLength;
                         partial = false;
                     }
                     OnResumabilityChanged(new DownloadStatusChangedEventArgs(partial));
@@ -196,9 +197,9 @@ namespace RVSCockpit.DAL.WebServices
                             {
                                 fileStream.Write(buffer, 0, bytesRead);
                                 totalBytesRead += bytesRead;
-                                // Bytes per second: the running total, including bytes received
-                                // before this call, divided by the seconds elapsed in this call.
-                                float currentSpeed = totalBytesRead / (float)stopwatch.Elapsed.TotalSeconds;
+                                // Bytes per second: the bytes received in this call, divided by
+                                // the seconds elapsed in this call.
+                                float currentSpeed = (totalBytesRead - existingLength) / (float)stopwatch.Elapsed.TotalSeconds;
 
                                 OnProgressChanged(new DownloadProgressChangedEventArgs(totalBytesRead, full_file_length, (long)currentSpeed));
                                 Thread.Sleep(1);
@@ -222,34 +223,37 @@ namespace RVSCockpit.DAL.WebServices
             }
             catch (WebException webEx)
             {
-                log.Error(webEx, LogItem.Create("Download Error"));
-
-
-                var httpWebResponse = webEx.Response as HttpWebResponse;
-                // Stays -1 when the exception carries no HTTP response, as with a connection
-                // failure.
-                var httpStatus = -1;
-                if (httpWebResponse != null)
+                // The error reply is released when the exception has been handled.
+                using (webEx.Response)
                 {
-                    log?.Error(LogItem.Create($"HttpStatusCode = { httpWebResponse.StatusCode}, { httpWebResponse.StatusDescription }"));
-                    httpStatus = (int)httpWebResponse.StatusCode;
+                    log.Error(webEx, LogItem.Create("Download Error"));
 
-                    // Replies of 200 and 404 return here without raising Completed. Every other
-                    // case raises Completed with CompletionCode.Exception and returns Error.
-                    switch (httpWebResponse.StatusCode)
+                    var httpWebResponse = webEx.Response as HttpWebResponse;
+                    // Stays -1 when the exception carries no HTTP response, as with a connection
+                    // failure.
+                    var httpStatus = -1;
+                    if (httpWebResponse != null)
                     {
-                        case HttpStatusCode.OK:
-                            return new DownloadFileResponse(DownloadFileResponse.DownloadResultCode.OK, webEx.Message);
+                        log?.Error(LogItem.Create($"HttpStatusCode = { httpWebResponse.StatusCode}, { httpWebResponse.StatusDescription }"));
+                        httpStatus = (int)httpWebResponse.StatusCode;
 
-                        case HttpStatusCode.NotFound:
-                            return new DownloadFileResponse(DownloadFileResponse.DownloadResultCode.NotFound, webEx.Message);
+                        // Replies of 200 and 404 return here without raising Completed. Every other
+                        // case raises Completed with CompletionCode.Exception and returns Error.
+                        switch (httpWebResponse.StatusCode)
+                        {
+                            case HttpStatusCode.OK:
+                                return new DownloadFileResponse(DownloadFileResponse.DownloadResultCode.OK, webEx.Message);
+
+                            case HttpStatusCode.NotFound:
+                                return new DownloadFileResponse(DownloadFileResponse.DownloadResultCode.NotFound, webEx.Message);
+                        }
                     }
-                }
 
-                var args = new DownloadCompletedEventArgs(Events.RvsCockpitDownloadFileCompletedEventArgs.CompletionCode.Exception, httpStatus, DestinationPath) { Message = webEx.Message };
-                log.Error(LogItem.Create($"{{@DownloadCompletedEventArgs}}", args));
-                OnCompleted(args);
-                return new DownloadFileResponse(DownloadFileResponse.DownloadResultCode.Error, webEx.Message);
+                    var args = new DownloadCompletedEventArgs(Events.RvsCockpitDownloadFileCompletedEventArgs.CompletionCode.Exception, httpStatus, DestinationPath) { Message = webEx.Message };
+                    log.Error(LogItem.Create($"{{@DownloadCompletedEventArgs}}", args));
+                    OnCompleted(args);
+                    return new DownloadFileResponse(DownloadFileResponse.DownloadResultCode.Error, webEx.Message);
+                }
             }
         }
 
