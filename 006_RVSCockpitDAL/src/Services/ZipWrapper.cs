@@ -2,8 +2,8 @@
  * Builds a zip archive from a list of files as a cancellable worker and reports byte progress
  * under the label "Packe". Before writing, an existing archive of the same name is moved aside to
  * a ".save" file; if the run fails or ends cancelled, the partial archive is deleted and the
- * ".save" file is moved back. A non-empty password switches on WinZip AES-256 encryption. The SaveProgress
- * handler reads the shared Token both to stop the library and to forward progress.
+ * ".save" file is moved back. A non-empty password switches on WinZip AES-256 encryption. The
+ * SaveProgress handler reads the shared Token both to stop the library and to forward progress.
  */
 using System;
 using System.IO;
