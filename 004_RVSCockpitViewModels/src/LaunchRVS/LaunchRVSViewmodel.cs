@@ -105,35 +105,35 @@ namespace RVSCockpit.ViewModels.LaunchRVS
       this.settings = _set;
       this.registry = _reg;
       this.dlg = _dlg;
-      this.ev.GetEvent<ExitAppEvent>().Subscribe(new Action<ExitAppEventArgs>(this.HandleAppExit));
-      this.ev.GetEvent<USBDetectedEvent>().Subscribe(new Action<USBDetectedEventArgs>(this.USBEvent));
+      this.ev.GetEvent<ExitAppEvent>().Subscribe(this.HandleAppExit);
+      this.ev.GetEvent<USBDetectedEvent>().Subscribe(this.USBEvent);
       // On a settings change, both the settings reference and the instance list are replaced;
       // going through the RVSInstanceList setter re-raises both commands' can-execute.
-      this.ev.GetEvent<SettingsUpdatedEvent>().Subscribe((Action<SettingsUpdatedEventArgs>) (args =>
+      this.ev.GetEvent<SettingsUpdatedEvent>().Subscribe(args =>
       {
         this.settings = args.Settings;
-        this.RVSInstanceList = new ObservableCollection<RVSInstanceViewmodel>((IEnumerable<RVSInstanceViewmodel>) RVSInstanceViewmodels.GetRVSInstances(this.settings, this.registry));
-      }));
+        this.RVSInstanceList = new ObservableCollection<RVSInstanceViewmodel>(RVSInstanceViewmodels.GetRVSInstances(this.settings, this.registry));
+      });
       // Writes the backing field, so no change notification or can-execute refresh fires while the
       // object is still being built.
-      this._RVSInstanceList = new ObservableCollection<RVSInstanceViewmodel>((IEnumerable<RVSInstanceViewmodel>) RVSInstanceViewmodels.GetRVSInstances(this.settings, this.registry));
+      this._RVSInstanceList = new ObservableCollection<RVSInstanceViewmodel>(RVSInstanceViewmodels.GetRVSInstances(this.settings, this.registry));
       if (this.registry.InstallationType == LogServices.InstallationTypeEnum.Aussenstelle)
       {
-        this.log.Debug(LogItem.Create("{@SettingsManager}", (object) this.settings));
+        this.log.Debug(LogItem.Create("{@SettingsManager}", this.settings));
         // At a branch office, another instance owns the database when the owner guid differs from
         // this office's own guid. The owner is then looked up in the list and is null if no entry
         // matches. Otherwise, or when this office has no instance of its own, an empty placeholder
         // is shown.
         if (this.settings.Reych.MyInstance != null && this.settings.CurrentDbOwnerGuid != this.settings.Reych.MyInstance.InstanceGuid)
-          this._CurrentOwner = this._RVSInstanceList.FirstOrDefault<RVSInstanceViewmodel>((Func<RVSInstanceViewmodel, bool>) (p => p.InstanceGuid == this.settings.CurrentDbOwnerGuid));
+          this._CurrentOwner = this._RVSInstanceList.FirstOrDefault(p => p.InstanceGuid == this.settings.CurrentDbOwnerGuid);
         else
           this._CurrentOwner = new RVSInstanceViewmodel();
       }
       // Delivered on the UI thread, because the handler navigates regions and shows dialogs.
-      this.ev.GetEvent<RVSStartRequestEvent>().Subscribe(new Action<RVSStartRequestEventArgs>(this.ProcessRvsStartRequest), ThreadOption.UIThread);
+      this.ev.GetEvent<RVSStartRequestEvent>().Subscribe(this.ProcessRvsStartRequest, ThreadOption.UIThread);
       // The command parameter is the name of a Startmode value, such as "Produktion" or
       // "Probierstube"; both execute and can-execute parse it.
-      this._StartRVSCommand = this._StartRVSCommand ?? new RelayCommand<string>(new Action<string>(this.StartRVSClick), new Func<string, bool>(this.CanStartRVSExecute));
+      this._StartRVSCommand = this._StartRVSCommand ?? new RelayCommand<string>(this.StartRVSClick, this.CanStartRVSExecute);
       // Reading the property attaches _ExportCommand_CanExecuteChanged, so raising here runs
       // CanExport2AussenstelleExecute and sets the three hand-over flags once at start-up.
       this.Export2AussenstelleCommand.RaiseCanExecuteChanged();
@@ -179,7 +179,7 @@ namespace RVSCockpit.ViewModels.LaunchRVS
       }
       set
       {
-        this.SetProperty<string>(ref this._RvsVersion, value, nameof (RvsVersionString));
+        this.SetProperty(ref this._RvsVersion, value, nameof (RvsVersionString));
       }
     }
 
@@ -191,7 +191,7 @@ namespace RVSCockpit.ViewModels.LaunchRVS
       }
       set
       {
-        this.SetProperty<string>(ref this._RvsCockpitVersion, value, nameof (RvsCockpitVersion));
+        this.SetProperty(ref this._RvsCockpitVersion, value, nameof (RvsCockpitVersion));
       }
     }
 
@@ -203,7 +203,7 @@ namespace RVSCockpit.ViewModels.LaunchRVS
       }
       set
       {
-        this.SetProperty<bool>(ref this._IsStartRVSEnabled, value, nameof (IsStartRVSEnabled));
+        this.SetProperty(ref this._IsStartRVSEnabled, value, nameof (IsStartRVSEnabled));
       }
     }
 
@@ -215,7 +215,7 @@ namespace RVSCockpit.ViewModels.LaunchRVS
       }
       set
       {
-        this.SetProperty<bool>(ref this._IsProbierstubeEnabled, value, nameof (IsProbierstubeEnabled));
+        this.SetProperty(ref this._IsProbierstubeEnabled, value, nameof (IsProbierstubeEnabled));
       }
     }
 
@@ -251,7 +251,7 @@ namespace RVSCockpit.ViewModels.LaunchRVS
       }
       set
       {
-        this.SetProperty<bool>(ref this._IsWeitergabeEnabled, value, nameof (IsWeitergabeEnabled));
+        this.SetProperty(ref this._IsWeitergabeEnabled, value, nameof (IsWeitergabeEnabled));
       }
     }
 
@@ -263,7 +263,7 @@ namespace RVSCockpit.ViewModels.LaunchRVS
       }
       set
       {
-        this.SetProperty<bool>(ref this._IsUebernahmeEnabled, value, nameof (IsUebernahmeEnabled));
+        this.SetProperty(ref this._IsUebernahmeEnabled, value, nameof (IsUebernahmeEnabled));
       }
     }
 
@@ -279,7 +279,7 @@ namespace RVSCockpit.ViewModels.LaunchRVS
       }
       set
       {
-        this.SetProperty<bool>(ref this._IsDbExported, value, nameof (IsDbExportResetEnabled));
+        this.SetProperty(ref this._IsDbExported, value, nameof (IsDbExportResetEnabled));
       }
     }
 
@@ -291,7 +291,7 @@ namespace RVSCockpit.ViewModels.LaunchRVS
       }
       set
       {
-        this.SetProperty<ObservableCollection<RVSInstanceViewmodel>>(ref this._RVSInstanceList, value, nameof (RVSInstanceList));
+        this.SetProperty(ref this._RVSInstanceList, value, nameof (RVSInstanceList));
         this.Export2AussenstelleCommand.RaiseCanExecuteChanged();
         this.StartRVSCommand.RaiseCanExecuteChanged();
       }
@@ -307,7 +307,7 @@ namespace RVSCockpit.ViewModels.LaunchRVS
       {
         // SetProperty returns false when the value is unchanged, so the dependent text is only
         // re-raised on a real change.
-        if (!this.SetProperty<RVSInstanceViewmodel>(ref this._CurrentOwner, value, nameof (CurrentOwner)))
+        if (!this.SetProperty(ref this._CurrentOwner, value, nameof (CurrentOwner)))
           return;
         this.RaisePropertyChanged("CurrentOwnerString");
       }
@@ -322,7 +322,7 @@ namespace RVSCockpit.ViewModels.LaunchRVS
         // the last export. A null owner or a Guid.Empty owner gives the placeholder text. Other
         // installation types get an empty string.
         if (this.registry.InstallationType == LogServices.InstallationTypeEnum.Aussenstelle)
-          return this.CurrentOwner != null && !(this.CurrentOwner.InstanceGuid == Guid.Empty) ? string.Format("{0} am {1:G}", (object) this.CurrentOwner.Rittername, (object) this.settings.ExportTimestamp) : "-- nicht inisitalisiert --";
+          return this.CurrentOwner != null && !(this.CurrentOwner.InstanceGuid == Guid.Empty) ? string.Format("{0} am {1:G}", this.CurrentOwner.Rittername, this.settings.ExportTimestamp) : "-- nicht inisitalisiert --";
         return "";
       }
     }
@@ -341,8 +341,8 @@ namespace RVSCockpit.ViewModels.LaunchRVS
     /// </summary>
     private bool CanStartRVSExecute(string arg)
     {
-      Startmode result;
-      if (!Enum.TryParse<Startmode>(arg, out result))
+      Startmode startmode;
+      if (!Enum.TryParse(arg, out startmode))
       {
         this.log.Error(LogItem.Create("Cannot Parse targetString=" + arg));
         this.ev.GetEvent<SetMessageEvent>().Publish(new SetMessageEventArgs(InfoTypes.ERROR, "Programmfehler."));
@@ -350,8 +350,8 @@ namespace RVSCockpit.ViewModels.LaunchRVS
       }
       // Recomputes both start flags on every query, so the answer always reflects the current
       // files, update state and ownership.
-      this._StartRVSCommand_CanExecuteChanged();
-      switch (result)
+      this.UpdateStartFlags();
+      switch (startmode)
       {
         case Startmode.Produktion:
           return this.IsStartRVSEnabled;
@@ -367,21 +367,20 @@ namespace RVSCockpit.ViewModels.LaunchRVS
     /// update. Live also needs this installation to own the database. In the designer nothing is
     /// touched.
     /// </summary>
-    private void _StartRVSCommand_CanExecuteChanged()
+    private void UpdateStartFlags()
     {
       if (CommonConstants.IsDesignMode)
         return;
       this.IsStartRVSEnabled = false;
       this.IsProbierstubeEnabled = false;
-      bool flag = FileService.Exists(this.settings.RvsDbFullPath);
-      Directory.Exists(this.registry.RVSPath);
+      bool rvsDbExists = FileService.Exists(this.settings.RvsDbFullPath);
       // A blocking database update disables both start modes, even when the database file exists.
       if (DbUpdateInfoServices.GetUpdateInfo().RequiredAction == RVSCockpit.Models.RVS15Version.DbUpdateInfo.DbUpdateActionEnum.Blockade)
       {
         this.IsStartRVSEnabled = false;
         this.IsProbierstubeEnabled = false;
       }
-      else if (flag)
+      else if (rvsDbExists)
       {
         // Trial is allowed without ownership because it runs on a copy in the test folder.
         this.IsProbierstubeEnabled = true;
@@ -406,8 +405,8 @@ namespace RVSCockpit.ViewModels.LaunchRVS
     private void StartRVSClick(string targetString)
     {
       this.log.Information(LogItem.Create("RVS17 Start Event, Startmode=" + targetString));
-      Startmode result;
-      if (!Enum.TryParse<Startmode>(targetString, out result))
+      Startmode startmode;
+      if (!Enum.TryParse(targetString, out startmode))
       {
         this.log.Error(LogItem.Create("Cannot Parse targetString=" + targetString));
         this.ev.GetEvent<SetMessageEvent>().Publish(new SetMessageEventArgs(InfoTypes.ERROR, "Programmfehler."));
@@ -429,16 +428,15 @@ namespace RVSCockpit.ViewModels.LaunchRVS
           {
             FileCopyList fileCopyList = new FileCopyList();
             fileCopyList.Add(new FileCopyArg(rvsDbFullPath, rvsAltFullPath, true, false));
-            FileCopyList args = fileCopyList;
-            FileCopy instance = ServiceLocator.Current.GetInstance<FileCopy>();
+            FileCopy fileCopy = ServiceLocator.Current.GetInstance<FileCopy>();
             IModalProgessWorkerView progessWorkerView = ServiceLocator.Current.GetInstance<IModalProgessWorkerView>("ModalProgessView");
-            instance.Title = "RVS";
-            instance.Headline = "Die Datenbanken rsvAlt.fmpur wird erzeugt, ...";
-            instance.IsCancellable = true;
-            instance.CloseOnComplete = true;
+            fileCopy.Title = "RVS";
+            fileCopy.Headline = "Die Datenbanken rsvAlt.fmpur wird erzeugt, ...";
+            fileCopy.IsCancellable = true;
+            fileCopy.CloseOnComplete = true;
             // Anything but Commit, such as a user cancel, stops the start, and the program is not
             // launched.
-            if (progessWorkerView.ShowDialog<FileCopy, FileCopyList>(instance, args).Result != CompletedState.Commit)
+            if (progessWorkerView.ShowDialog(fileCopy, fileCopyList).Result != CompletedState.Commit)
               return;
             // After the rvsAlt copy is made, the live folder's version CSV, if present, is written
             // back as an update record.
@@ -450,38 +448,37 @@ namespace RVSCockpit.ViewModels.LaunchRVS
           // Live runs from the program folder, trial from the test folder. All later paths, such
           // as rvs.fmpur, rvsAlt.fmpur and rvs17.exe, are taken from the chosen folder.
           string directoryName = this.registry.RVSPath;
-          if (result == Startmode.Probierstube)
+          if (startmode == Startmode.Probierstube)
             directoryName = this.registry.RVSTestPath;
           this.log.Information(LogItem.Create("Starte " + directoryName));
-          string str1 = Path.Combine(directoryName, "rvs.fmpur");
-          string str2 = Path.Combine(directoryName, "rvsAlt.fmpur");
-          bool flag = FileService.Exists(str1);
-          this.log.Information(LogItem.Create(string.Format("Before Start RVS: Startmode={0}, rvs.fmpur exists: {1}", (object) result.ToString(), (object) flag)));
-          if (result == Startmode.Probierstube)
+          string rvsDbPath = Path.Combine(directoryName, "rvs.fmpur");
+          string rvsAltPath = Path.Combine(directoryName, "rvsAlt.fmpur");
+          bool rvsDbExists = FileService.Exists(rvsDbPath);
+          this.log.Information(LogItem.Create(string.Format("Before Start RVS: Startmode={0}, rvs.fmpur exists: {1}", startmode.ToString(), rvsDbExists)));
+          if (startmode == Startmode.Probierstube)
           {
-            bool flag1 = true;
+            bool copyDatabases = true;
             // The user is only asked when a trial database already exists. Answering No keeps the
             // existing test data, while a missing database is always copied.
-            if (flag && MessageBoxService.Show("Sollen die vorhandenen Datenbanken der RVS Probierstube neu kopiert werden?", "Probierstube starten", MessageButton.YesNo, MessageImage.Question) == MessageResult.No)
-              flag1 = false;
-            if (flag1)
+            if (rvsDbExists && MessageBoxService.Show("Sollen die vorhandenen Datenbanken der RVS Probierstube neu kopiert werden?", "Probierstube starten", MessageButton.YesNo, MessageImage.Question) == MessageResult.No)
+              copyDatabases = false;
+            if (copyDatabases)
             {
               // The version is read from the live folder so that it can be written into the test
               // folder after the copy. A null result just skips that step.
               RvsVersion version = RvsVersion.ReadFromCsv(this.registry.RVSPath);
               FileCopyList fileCopyList = new FileCopyList();
-              fileCopyList.Add(new FileCopyArg(rvsDbFullPath, str1, true, false));
+              fileCopyList.Add(new FileCopyArg(rvsDbFullPath, rvsDbPath, true, false));
               // The test folder gets the live database twice, as its rvs.fmpur and its
               // rvsAlt.fmpur.
-              fileCopyList.Add(new FileCopyArg(rvsDbFullPath, str2, true, false));
-              FileCopyList args = fileCopyList;
-              FileCopy instance = ServiceLocator.Current.GetInstance<FileCopy>();
+              fileCopyList.Add(new FileCopyArg(rvsDbFullPath, rvsAltPath, true, false));
+              FileCopy fileCopy = ServiceLocator.Current.GetInstance<FileCopy>();
               IModalProgessWorkerView progessWorkerView = ServiceLocator.Current.GetInstance<IModalProgessWorkerView>("ModalProgessView");
-              instance.Title = "RVS Probierstube";
-              instance.Headline = "Die Datenbanken werden in die Probierstube kopiert, ...";
-              instance.IsCancellable = true;
-              instance.CloseOnComplete = true;
-              if (progessWorkerView.ShowDialog<FileCopy, FileCopyList>(instance, args).Result != CompletedState.Commit)
+              fileCopy.Title = "RVS Probierstube";
+              fileCopy.Headline = "Die Datenbanken werden in die Probierstube kopiert, ...";
+              fileCopy.IsCancellable = true;
+              fileCopy.CloseOnComplete = true;
+              if (progessWorkerView.ShowDialog(fileCopy, fileCopyList).Result != CompletedState.Commit)
                 return;
               if (version != null)
               {
@@ -493,25 +490,25 @@ namespace RVSCockpit.ViewModels.LaunchRVS
           }
           // In live mode this is the only check of rvs.fmpur in the program folder, and a missing
           // file only produces a message.
-          if (!FileService.Exists(str1))
+          if (!FileService.Exists(rvsDbPath))
           {
             this.ev.GetEvent<SetMessageEvent>().Publish(new SetMessageEventArgs(InfoTypes.ERROR, "RVS Datenbanken fehlen. RVS17 kann nicht gestartet werden."));
           }
           else
           {
-            string path2 = Path.Combine(directoryName, "rvs17.exe");
-            if (!FileService.Exists(path2))
+            string rvsExePath = Path.Combine(directoryName, "rvs17.exe");
+            if (!FileService.Exists(rvsExePath))
             {
               this.ev.GetEvent<SetMessageEvent>().Publish(new SetMessageEventArgs(InfoTypes.ERROR, "RVS nicht gefunden und kann daher nicht gestartet werden."));
             }
             else
             {
-              this.ev.GetEvent<SetMessageEvent>().Publish(new SetMessageEventArgs(InfoTypes.INFO, result.ToString() + " wird gestartet"));
+              this.ev.GetEvent<SetMessageEvent>().Publish(new SetMessageEventArgs(InfoTypes.INFO, startmode.ToString() + " wird gestartet"));
               RunRvsArgs args = new RunRvsArgs()
               {
-                RvsExeFilename = path2,
+                RvsExeFilename = rvsExePath,
                 WorkingDirectory = directoryName,
-                Startmode = result
+                Startmode = startmode
               };
               this.StartRVS15Process(args);
             }
@@ -529,7 +526,7 @@ namespace RVSCockpit.ViewModels.LaunchRVS
     {
       // Stored for RvsProcess_Exited, which needs the folder and mode after the process ends.
       this.rvsArgs = args;
-      this.log.Information(LogItem.Create("{@RunRvsArgs}", (object) args));
+      this.log.Information(LogItem.Create("{@RunRvsArgs}", args));
       CredentialUtilHelper.CreateRVS15CredentialIfNotExists();
       this.ev.GetEvent<SetMessageEvent>().Publish(new SetMessageEventArgs(InfoTypes.INFO, "RVS17 wird gestartet ..."));
       ProcessStartInfo startInfo = new ProcessStartInfo(args.RvsExeFilename)
@@ -545,7 +542,7 @@ namespace RVSCockpit.ViewModels.LaunchRVS
       this.SetRvsVersionString(args.WorkingDirectory, true, args.Startmode == Startmode.Probierstube);
       this.rvsProcess = ServiceLocator.Current.GetInstance<IProcessHelper>();
       this.rvsProcess.EnableRaisingEvents = true;
-      this.rvsProcess.Exited += new EventHandler(this.RvsProcess_Exited);
+      this.rvsProcess.Exited += this.RvsProcess_Exited;
       this.rvsProcess.StartInfo = startInfo;
       this.log.Information(LogItem.Create("RVS Start"));
       IUnityContainer resolver = ServiceLocator.Current.GetInstance<IUnityContainer>();
@@ -567,7 +564,7 @@ namespace RVSCockpit.ViewModels.LaunchRVS
       this.rvsProcess.Start();
       // Waiting runs off the UI thread, so the splash view keeps rendering while the program
       // loads.
-      new Thread((ThreadStart) (() =>
+      new Thread(() =>
       {
         this.log.Debug(LogItem.Create("Before Wait Input Idle"));
         // Waits at most 30 seconds. Its result is ignored, so the splash closes even if the
@@ -576,7 +573,7 @@ namespace RVSCockpit.ViewModels.LaunchRVS
         // Remaining splash time is 5000 minus the elapsed milliseconds, floored at zero. If 1200
         // ms have elapsed, the thread sleeps 3800 ms. After 7000 ms it sleeps 0.
         int milliseconds = MINIMUM_SPLASH_TIME < (int) LaunchRVSViewmodel.timer.ElapsedMilliseconds ? 0 : MINIMUM_SPLASH_TIME - (int) LaunchRVSViewmodel.timer.ElapsedMilliseconds;
-        this.log.Debug(LogItem.Create(string.Format("After Wait Input Idle, Remaining Time:{0}", (object) milliseconds)));
+        this.log.Debug(LogItem.Create(string.Format("After Wait Input Idle, Remaining Time:{0}", milliseconds)));
         if (LaunchRVSViewmodel.timer != null)
         {
           LaunchRVSViewmodel.timer.Stop();
@@ -585,9 +582,9 @@ namespace RVSCockpit.ViewModels.LaunchRVS
         }
         // The splash was created on the UI thread, so it is closed through the captured
         // dispatcher. The Start event is then published from this background thread.
-        this.uiDispatcher.Invoke((Action) (() => startRVSView.Close()));
+        this.uiDispatcher.Invoke(() => startRVSView.Close());
         this.ev.GetEvent<Rvs15Event>().Publish(new Rvs15EventArgs(Rvs15EventArgs.RvsEventEnum.Start));
-      })).Start();
+      }).Start();
       this.log.Debug(LogItem.Create("Progessbar closed"));
     }
 
@@ -610,7 +607,7 @@ namespace RVSCockpit.ViewModels.LaunchRVS
     /// </summary>
     private void RvsBg_RunWorkerCompleted(RunRvsArgs args)
     {
-      this.uiDispatcher.Invoke((Action) (() =>
+      this.uiDispatcher.Invoke(() =>
       {
         // Clearing first ensures a change notification even if the text comes out the same. If the
         // version CSV is missing, the text stays empty.
@@ -620,7 +617,7 @@ namespace RVSCockpit.ViewModels.LaunchRVS
         // written only where the folder has none.
         if (rvsVersion != null && !RvsUpdate.CsvExists(args.WorkingDirectory))
           new RvsUpdate(rvsVersion).SaveAsCsv(args.WorkingDirectory);
-        this.log.Information(LogItem.Create("{@RvsVersion}", (object) rvsVersion));
+        this.log.Information(LogItem.Create("{@RvsVersion}", rvsVersion));
         this.ev.GetEvent<SetMessageEvent>().Publish(new SetMessageEventArgs(InfoTypes.NONE, ""));
         // A version with a real last update date ends here. A missing version or one with
         // DateTime.MinValue counts as not updated.
@@ -630,7 +627,7 @@ namespace RVSCockpit.ViewModels.LaunchRVS
         IRegionManager regionManager = ServiceLocator.Current.GetInstance<IRegionManager>();
         regionManager.RequestNavigate("MainContentRegion", new Uri("SettingsView", UriKind.Relative));
         regionManager.RequestNavigate("SettingsSubTabRegion", new Uri("DbUpdateView", UriKind.Relative));
-      }));
+      });
     }
 
     /// <summary>
@@ -641,21 +638,21 @@ namespace RVSCockpit.ViewModels.LaunchRVS
     /// </summary>
     private RvsVersion SetRvsVersionString(string workingDirectory, bool saveRvs15Update, bool isProbierstube)
     {
-      this.log.Information(LogItem.Create(string.Format("workingDirectory={0}, saveRvs17Update={1}, isProbierstube={2}", (object) workingDirectory, (object) saveRvs15Update, (object) isProbierstube)));
-      RvsVersion rvsVersion = (RvsVersion) null;
-      RvsUpdate rvsUpdate = (RvsUpdate) null;
+      this.log.Information(LogItem.Create(string.Format("workingDirectory={0}, saveRvs17Update={1}, isProbierstube={2}", workingDirectory, saveRvs15Update, isProbierstube)));
+      RvsVersion rvsVersion = null;
+      RvsUpdate rvsUpdate = null;
       // A missing update CSV is only logged; one is built from the version below.
       if (RvsUpdate.CsvExists(workingDirectory))
       {
         rvsUpdate = RvsUpdate.ReadFromCsv(workingDirectory);
-        this.log.Information(LogItem.Create("{@RvsUpdate}", (object) rvsUpdate));
+        this.log.Information(LogItem.Create("{@RvsUpdate}", rvsUpdate));
       }
       else
         this.log.Warning(LogItem.Create("RvsUpdate not found"));
       if (RvsVersion.CsvExists(workingDirectory))
       {
         rvsVersion = RvsVersion.ReadFromCsv(workingDirectory);
-        string str = "";
+        string updateHint = "";
         // Without a stored update record, one is created from the version. Otherwise the stored
         // record is brought up to date with it.
         if (rvsUpdate == null)
@@ -669,7 +666,7 @@ namespace RVSCockpit.ViewModels.LaunchRVS
         // The update hint appears only with network access and when the update record says an
         // update is needed.
         if (NetworkStatus.IsAvailable && rvsUpdate.RvsUpdateStrategy == RvsUpdate.UpdateStrategy.NeedToUpdate)
-          str = string.Format(" (Aktualisierung verfügbar: {0} vom {1:d})", (object) rvsUpdate.Version.ToString(), (object) rvsVersion.LastRvsUpdateDate);
+          updateHint = string.Format(" (Aktualisierung verfügbar: {0} vom {1:d})", rvsUpdate.Version.ToString(), rvsVersion.LastRvsUpdateDate);
         // Only writes when asked; the constructor and OnNavigatedTo pass false, so just showing
         // the page never changes files.
         if (saveRvs15Update)
@@ -677,13 +674,12 @@ namespace RVSCockpit.ViewModels.LaunchRVS
           rvsUpdate.IsTestEnvironment = isProbierstube;
           rvsUpdate.SaveAsCsv(workingDirectory);
         }
-        string str1 = " ??? ";
         // A version without a real update date shows " ??? " plus any update hint. Otherwise the
         // text reads "{Version} vom {date}" in short date form, followed by the hint.
         if (rvsVersion.LastRvsUpdateDate == DateTime.MinValue)
-          this.RvsVersionString = str1 + str;
+          this.RvsVersionString = " ??? " + updateHint;
         else
-          this.RvsVersionString = string.Format("{0} vom {1:d}", (object) rvsVersion.Version.ToString(), (object) rvsVersion.LastRvsUpdateDate) + str;
+          this.RvsVersionString = string.Format("{0} vom {1:d}", rvsVersion.Version.ToString(), rvsVersion.LastRvsUpdateDate) + updateHint;
       }
       else
       {
@@ -703,7 +699,7 @@ namespace RVSCockpit.ViewModels.LaunchRVS
     {
       get
       {
-        return this._ResetUebernahmeCommand = this._ResetUebernahmeCommand ?? new RelayCommand(new Action(this.ResetUebernahmeClick));
+        return this._ResetUebernahmeCommand = this._ResetUebernahmeCommand ?? new RelayCommand(this.ResetUebernahmeClick);
       }
     }
 
@@ -718,7 +714,7 @@ namespace RVSCockpit.ViewModels.LaunchRVS
       this.settings.CurrentDbOwnerGuid = this.settings.Reych.ReychsGuid;
       this.settings.Save();
       // FirstOrDefault yields null when no list entry carries that guid.
-      this.CurrentOwner = this.RVSInstanceList.FirstOrDefault<RVSInstanceViewmodel>((Func<RVSInstanceViewmodel, bool>) (p => p.InstanceGuid == this.settings.CurrentDbOwnerGuid));
+      this.CurrentOwner = this.RVSInstanceList.FirstOrDefault(p => p.InstanceGuid == this.settings.CurrentDbOwnerGuid);
       this.Export2AussenstelleCommand.RaiseCanExecuteChanged();
     }
 
@@ -726,7 +722,7 @@ namespace RVSCockpit.ViewModels.LaunchRVS
     {
       get
       {
-        return this._ResetExportCommand = this._ResetExportCommand ?? new RelayCommand(new Action(this.ResetExportClick));
+        return this._ResetExportCommand = this._ResetExportCommand ?? new RelayCommand(this.ResetExportClick);
       }
     }
 
@@ -749,7 +745,7 @@ namespace RVSCockpit.ViewModels.LaunchRVS
           IsVisible = true,
           Label = "Ja"
         }
-      }, (Action<MessagePopupConfirmation>) (cb =>
+      }, cb =>
       {
         if (cb.ButtonClicked != Buttons.Ok)
           return;
@@ -761,7 +757,7 @@ namespace RVSCockpit.ViewModels.LaunchRVS
         this.settings.ExportTimestamp = DateTime.MinValue;
         this.settings.Save();
         this.ev.GetEvent<SetMessageEvent>().Publish(new SetMessageEventArgs(InfoTypes.INFO, "Weitergabe an " + rittername + " zurückgesetzt."));
-      }));
+      });
     }
 
     public RelayCommand<RVSInstanceViewmodel> Export2AussenstelleCommand
@@ -773,8 +769,8 @@ namespace RVSCockpit.ViewModels.LaunchRVS
         // attached handler recomputes.
         if (this._ExportCommand == null)
         {
-          this._ExportCommand = new RelayCommand<RVSInstanceViewmodel>(new Action<RVSInstanceViewmodel>(this.Export2AussenstelleClick));
-          this._ExportCommand.CanExecuteChanged += new EventHandler(this._ExportCommand_CanExecuteChanged);
+          this._ExportCommand = new RelayCommand<RVSInstanceViewmodel>(this.Export2AussenstelleClick);
+          this._ExportCommand.CanExecuteChanged += this._ExportCommand_CanExecuteChanged;
         }
         return this._ExportCommand;
       }
@@ -809,7 +805,7 @@ namespace RVSCockpit.ViewModels.LaunchRVS
             this.IsUebernahmeEnabled = false;
             this.IsWeitergabeEnabled = true;
           }
-          else if (this.settings.Reych.RVSInstances.Any<RVSInstance>())
+          else if (this.settings.Reych.RVSInstances.Any())
           {
             this.IsDbExportResetEnabled = false;
             this.IsUebernahmeEnabled = false;
@@ -852,14 +848,14 @@ namespace RVSCockpit.ViewModels.LaunchRVS
         // Stored before the dialog because the owner lookup after the export reads it.
         this.selectedRvs = obj.GetRVSInstance();
         this.ev.GetEvent<SetMessageEvent>().Publish(new SetMessageEventArgs(InfoTypes.NONE, ""));
-        ExportDialogViewmodel instance = ServiceLocator.Current.GetInstance<ExportDialogViewmodel>();
-        instance.PathToExportedRvs = this.settings.PathToLastExport;
-        instance.RVSInstance = obj;
-        ExportDialogResult result = ServiceLocator.Current.GetInstance<IModalDialogView<ExportDialogViewmodel, ExportDialogResult>>().ShowDialog(instance);
+        ExportDialogViewmodel exportDialog = ServiceLocator.Current.GetInstance<ExportDialogViewmodel>();
+        exportDialog.PathToExportedRvs = this.settings.PathToLastExport;
+        exportDialog.RVSInstance = obj;
+        ExportDialogResult result = ServiceLocator.Current.GetInstance<IModalDialogView<ExportDialogViewmodel, ExportDialogResult>>().ShowDialog(exportDialog);
         // A cancelled dialog ends the export and leaves ownership and settings untouched.
         if (result.Result != CompletedState.Commit)
           return;
-        ExportRVS15Args args1 = new ExportRVS15Args()
+        ExportRVS15Args exportArgs = new ExportRVS15Args()
         {
           Password = result.Password,
           Comment = result.Comment,
@@ -867,17 +863,17 @@ namespace RVSCockpit.ViewModels.LaunchRVS
           DestinationInstance = this.selectedRvs,
           SavePassword = result.SavePassword
         };
-        ExportRVS15 instance1 = ServiceLocator.Current.GetInstance<ExportRVS15>();
+        ExportRVS15 exportRvs = ServiceLocator.Current.GetInstance<ExportRVS15>();
         IModalProgessWorkerView progessWorkerView = ServiceLocator.Current.GetInstance<IModalProgessWorkerView>("ModalProgessView");
-        instance1.Title = "RVS17 Weitergeben";
-        instance1.Headline = "Verpacken der Datenbanken für die Weitergabe";
-        instance1.IsCancellable = true;
-        instance1.CloseOnComplete = true;
-        if (progessWorkerView.ShowDialog<ExportRVS15, ExportRVS15Args>(instance1, args1).Result != CompletedState.Commit)
+        exportRvs.Title = "RVS17 Weitergeben";
+        exportRvs.Headline = "Verpacken der Datenbanken für die Weitergabe";
+        exportRvs.IsCancellable = true;
+        exportRvs.CloseOnComplete = true;
+        if (progessWorkerView.ShowDialog(exportRvs, exportArgs).Result != CompletedState.Commit)
           return;
         // The displayed owner is the list entry with the exported instance's guid, or null if the
         // list has none.
-        this.CurrentOwner = this.RVSInstanceList.FirstOrDefault<RVSInstanceViewmodel>((Func<RVSInstanceViewmodel, bool>) (p => p.InstanceGuid == this.selectedRvs.InstanceGuid));
+        this.CurrentOwner = this.RVSInstanceList.FirstOrDefault(p => p.InstanceGuid == this.selectedRvs.InstanceGuid);
         this.Export2AussenstelleCommand.RaiseCanExecuteChanged();
         // Opening a folder path with the "open" verb and shell execute shows the folder containing
         // the packed file.
@@ -894,7 +890,7 @@ namespace RVSCockpit.ViewModels.LaunchRVS
     {
       get
       {
-        return this._ImportCommand = this._ImportCommand ?? new RelayCommand(new Action(this.ImportClick));
+        return this._ImportCommand = this._ImportCommand ?? new RelayCommand(this.ImportClick);
       }
     }
 
@@ -906,33 +902,33 @@ namespace RVSCockpit.ViewModels.LaunchRVS
     private void ImportClick()
     {
       this.ev.GetEvent<SetMessageEvent>().Publish(new SetMessageEventArgs(InfoTypes.NONE, ""));
-      ImportDialogViewmodel instance = ServiceLocator.Current.GetInstance<ImportDialogViewmodel>();
-      instance.PathToExportedRvs = this.settings.PathToLastExport;
+      ImportDialogViewmodel importDialog = ServiceLocator.Current.GetInstance<ImportDialogViewmodel>();
+      importDialog.PathToExportedRvs = this.settings.PathToLastExport;
       // The source instance is the current owner from settings. In a lab the first list entry is
       // used instead.
-      RVSInstanceViewmodel rvsInstance = this.RVSInstanceList.FirstOrDefault<RVSInstanceViewmodel>((Func<RVSInstanceViewmodel, bool>) (p => p.InstanceGuid == this.settings.CurrentDbOwnerGuid));
+      RVSInstanceViewmodel rvsInstance = this.RVSInstanceList.FirstOrDefault(p => p.InstanceGuid == this.settings.CurrentDbOwnerGuid);
       if (this.registry.InstallationType == LogServices.InstallationTypeEnum.Labor)
         rvsInstance = this.RVSInstanceList[0];
-      instance.RVSInstance = rvsInstance;
-      ImportDialogResult result = ServiceLocator.Current.GetInstance<IModalDialogView<ImportDialogViewmodel, ImportDialogResult>>().ShowDialog(instance);
+      importDialog.RVSInstance = rvsInstance;
+      ImportDialogResult result = ServiceLocator.Current.GetInstance<IModalDialogView<ImportDialogViewmodel, ImportDialogResult>>().ShowDialog(importDialog);
       if (result.Result != CompletedState.Commit)
         return;
-      ImportRVS15Arg args1 = new ImportRVS15Arg()
+      ImportRVS15Arg importArgs = new ImportRVS15Arg()
       {
         Password = result.Password,
         ImportZipFilename = result.FileName,
         SavePassword = result.SavePassword,
         SourceInstance = rvsInstance?.GetRVSInstance()
       };
-      ImportRVS15 instance1 = ServiceLocator.Current.GetInstance<ImportRVS15>();
+      ImportRVS15 importRvs = ServiceLocator.Current.GetInstance<ImportRVS15>();
       IModalProgessWorkerView progessWorkerView = ServiceLocator.Current.GetInstance<IModalProgessWorkerView>("ModalProgessView");
-      instance1.Title = "RVS Datenbanken übernehmen";
-      instance1.Headline = "Übernehmen der Datenbanken aus " + Path.GetFileName(result.FileName);
-      instance1.IsCancellable = true;
-      instance1.CloseOnComplete = true;
+      importRvs.Title = "RVS Datenbanken übernehmen";
+      importRvs.Headline = "Übernehmen der Datenbanken aus " + Path.GetFileName(result.FileName);
+      importRvs.IsCancellable = true;
+      importRvs.CloseOnComplete = true;
       // Cancelling or failing the import leaves the displayed owner and flags unchanged and starts
       // nothing.
-      if (progessWorkerView.ShowDialog<ImportRVS15, ImportRVS15Arg>(instance1, args1).Result != CompletedState.Commit)
+      if (progessWorkerView.ShowDialog(importRvs, importArgs).Result != CompletedState.Commit)
         return;
       this.CurrentOwner = new RVSInstanceViewmodel(this.settings.Reych.MyInstance);
       this.Export2AussenstelleCommand.RaiseCanExecuteChanged();
