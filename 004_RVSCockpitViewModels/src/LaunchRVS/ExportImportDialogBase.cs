@@ -11,6 +11,7 @@ using Infrastructure.Events;
 using Infrastructure.FrameworkDialogs;
 using LogServices;
 using Prism.Mvvm;
+using RVSCockpit.Models;
 
 namespace RVSCockpit.ViewModels.LaunchRVS
 {
@@ -74,7 +75,7 @@ namespace RVSCockpit.ViewModels.LaunchRVS
             // Resetting to an empty Ok message first clears an earlier hint once the password
             // becomes valid.
             Message = new SetMessageEventArgs(InfoTypes.Ok, "");
-            if (Password.Length < 8)
+            if (Password.Length < ModelCommon.MinimumPasswordLength)
             {
                 Message = new SetMessageEventArgs(InfoTypes.Info, "Bitte das Passwort eingeben.(mind. 8 Zeichen)");
                 log?.Information(LogItem.Create("{@SetMessageEventArgs}", Message));

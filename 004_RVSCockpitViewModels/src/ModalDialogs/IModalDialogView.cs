@@ -18,6 +18,6 @@ namespace RVSCockpit.ViewModels.ModalDialogs
         where TResult : IModalDialogResult
         where TViewModel : IModalDialogViewmodel<TResult>
     {
-        TResult ShowDialog(TViewModel worker);
+        TResult ShowDialog(TViewModel viewModel);
     }
 }

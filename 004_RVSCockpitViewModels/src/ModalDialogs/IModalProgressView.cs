@@ -12,6 +12,6 @@ namespace RVSCockpit.ViewModels.ModalDialogs
         where TRequest : ModalDialogRequest
         where TResult : ModalDialogResult
     {
-        TResult ShowDialog(TRequest worker);
+        TResult ShowDialog(TRequest request);
     }    
 }

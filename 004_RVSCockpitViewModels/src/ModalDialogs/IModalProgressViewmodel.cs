@@ -11,6 +11,6 @@ namespace RVSCockpit.ViewModels.ModalDialogs
     {
         IProgressWorker WorkHorse { get; set; }
         
-        void Run<IWorkArg>(IWorkArg workArg);
+        void Run<TWorkArg>(TWorkArg workArg);
     }
 }

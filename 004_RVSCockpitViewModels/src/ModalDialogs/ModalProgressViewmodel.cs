@@ -238,7 +238,7 @@ namespace RVSCockpit.ViewModels.ModalDialogs
         /// IsCancellable are read here. workArg is passed through untouched as the worker's
         /// argument, which DoWork receives as e.Argument.
         /// </summary>
-        public void Run<IWorkArg>(IWorkArg workArg)
+        public void Run<TWorkArg>(TWorkArg workArg)
         {
             HeaderText = WorkHorse.Headline;
             IsStartEnabled = false;
@@ -269,10 +269,10 @@ namespace RVSCockpit.ViewModels.ModalDialogs
         {
             // This is called (and runs) on a non-UI (Worker) thread.
             log.Information(LogItem.Create("Do Work"));
-            var result = e.Argument;
+            var workArg = e.Argument;
             try
             {
-                WorkerCompletedResult res = WorkHorse.Run(cts.Token, result);
+                WorkerCompletedResult res = WorkHorse.Run(cts.Token, workArg);
                 e.Result = res;
                 log.Information(LogItem.Create("Do Work finished. Result={@WorkerCompletedResult}", res));
             }

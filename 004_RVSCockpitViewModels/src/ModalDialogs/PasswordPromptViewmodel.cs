@@ -19,6 +19,7 @@ namespace RVSCockpit.ViewModels.ModalDialogs
     using Infrastructure.Constants;
 
     using RVSCockpit.DAL.Services;
+    using RVSCockpit.Models;
 
     using SettingsService.Interfaces;
     using LogServices;
@@ -85,10 +86,10 @@ namespace RVSCockpit.ViewModels.ModalDialogs
             {
                 return false;
             }
-            if (Password.Length < 8)
+            if (Password.Length < ModelCommon.MinimumPasswordLength)
             {
                 Message = new SetMessageEventArgs(InfoTypes.TooltipWarning, "Das Passwort muss mind 8 Zeichen lang sein.");
-                log.Information(string.Format("Passwort Länge < {0}", 8));
+                log.Information(string.Format("Passwort Länge < {0}", ModelCommon.MinimumPasswordLength));
                 return false;
             }
             // Reads the backing field, which holds the same value as ShowPasswordConfirmation.
@@ -117,7 +118,7 @@ namespace RVSCockpit.ViewModels.ModalDialogs
             // The length rule is checked again because the command has no can-execute predicate.
             // Here the warning is published through the event aggregator instead of being set on
             // Message.
-            if (Password.Length < 8)
+            if (Password.Length < ModelCommon.MinimumPasswordLength)
             {
                 events.GetEvent<SetMessageEvent>().Publish(new SetMessageEventArgs(InfoTypes.TooltipWarning, "Das Passwort muss mind 8 Zeichen lang sein."));
                 return;

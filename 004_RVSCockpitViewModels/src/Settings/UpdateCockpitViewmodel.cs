@@ -151,7 +151,7 @@ namespace RVSCockpit.ViewModels.Settings
             // because we are usually in a different tread, we need to call the updates to the UI through Dispatcher.Invoke
             try
             {
-                this.uiDispatcher.Invoke((Action) (() =>
+                this.uiDispatcher.Invoke(() =>
                 {
                     DownloadVm.Progress = e.ProgressPercentage;
                     DownloadVm.Prozent = string.Format("{0:P2}", (e.ProgressPercentage / 100.0F));
@@ -160,7 +160,7 @@ namespace RVSCockpit.ViewModels.Settings
                         DownloadVm.RemainingTime = string.Format("ca. {0} Min.", (long)e.TimeLeft.TotalMinutes);
                     else
                         DownloadVm.RemainingTime = string.Format("ca. {0} Sek.", (long)e.TimeLeft.TotalSeconds);
-                }));
+                });
             }
             catch (Exception ex)
             {
@@ -175,7 +175,7 @@ namespace RVSCockpit.ViewModels.Settings
         {
             log.Information(LogItem.Create("{@DownloadCompletedEventArgs}", e));
             // Raised on the download thread, so the UI is updated through the dispatcher.
-            this.uiDispatcher.Invoke((Action) (() =>
+            this.uiDispatcher.Invoke(() =>
             {
                 DownloadVm.IsProgressVisible = false;
                 InstallStatus = CockpitUpdateInfo.GetInstallationStatus(Version);
@@ -189,7 +189,7 @@ namespace RVSCockpit.ViewModels.Settings
                 }
 
                 CmdInstallRVS.RaiseCanExecuteChanged();
-            }));
+            });
         }
 
 
