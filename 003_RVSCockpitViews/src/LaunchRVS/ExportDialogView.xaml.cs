@@ -16,17 +16,17 @@ namespace RVSCockpit.Views.LaunchRVS
             InitializeComponent();
         }
 
-        public ExportDialogResult ShowDialog(ExportDialogViewmodel worker)
+        public ExportDialogResult ShowDialog(ExportDialogViewmodel viewModel)
         {
             var result = new ExportDialogResult();
             // Assigned before the window is shown and replacing any earlier callback, so the view
             // model can end this dialog and hand back its result.
-            worker.CloseWindow = ((ExportDialogResult arg) =>
+            viewModel.CloseWindow = ((ExportDialogResult arg) =>
             {
                 result = arg;
                 this.Close();
             });
-            this.DataContext = worker;
+            this.DataContext = viewModel;
             base.ShowDialog();
             return result;
         }

@@ -16,17 +16,17 @@ namespace RVSCockpit.Views.LaunchRVS
             InitializeComponent();
         }
 
-        public ImportDialogResult ShowDialog(ImportDialogViewmodel worker)
+        public ImportDialogResult ShowDialog(ImportDialogViewmodel viewModel)
         {
             var result = new ImportDialogResult();
             // Assigned before the window is shown and replacing any earlier callback, so the view
             // model can end this dialog and hand back its result.
-            worker.CloseWindow = ((ImportDialogResult arg) =>
+            viewModel.CloseWindow = ((ImportDialogResult arg) =>
             {
                 result = arg;
                 this.Close();
             });
-            this.DataContext = worker;
+            this.DataContext = viewModel;
             base.ShowDialog();
             return result;
         }

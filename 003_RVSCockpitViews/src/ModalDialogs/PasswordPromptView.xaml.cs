@@ -12,25 +12,25 @@ namespace RVSCockpit.Views.ModalDialogs
 {
     public partial class PasswordPromptView : Window, IModalProgressView<PasswordPromptNotification, PasswordPromptConfirmation>
     {
-        PasswordPromptViewmodel VM;
+        PasswordPromptViewmodel viewModel;
         public PasswordPromptView()
         {
             InitializeComponent();
             if (ServiceLocator.IsLocationProviderSet)
             {
-                VM = ServiceLocator.Current.GetInstance<PasswordPromptViewmodel>();
-                this.DataContext = VM;
+                viewModel = ServiceLocator.Current.GetInstance<PasswordPromptViewmodel>();
+                this.DataContext = viewModel;
             }
             WindowStartupLocation = WindowStartupLocation.CenterScreen;
             SizeToContent = SizeToContent.WidthAndHeight;
         }
 
-        public PasswordPromptConfirmation ShowDialog(PasswordPromptNotification worker)
+        public PasswordPromptConfirmation ShowDialog(PasswordPromptNotification request)
         {
             // Activate runs before CloseWindow is assigned and before the window is shown.
-            VM.Activate(worker);
+            viewModel.Activate(request);
             PasswordPromptConfirmation confirm = new PasswordPromptConfirmation();
-            VM.CloseWindow = (arg => 
+            viewModel.CloseWindow = (arg => 
             {
                 confirm = arg;
                 this.Close();

@@ -19,28 +19,27 @@ namespace RVSCockpit.Views.RVSBackup
 
         private void BackupItems_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            resize(sender as ListView);
+            Resize(sender as ListView);
         }
 
-        private static void resize(ListView sender)
+        private static void Resize(ListView lv)
         {
-            ListView lv = sender as ListView;
             var gw = lv.View as GridView;
             // Room for a vertical scroll bar is reserved whether or not one is shown.
             var workingWidth = lv.ActualWidth - SystemParameters.VerticalScrollBarWidth;
-            var col1 = gw.Columns.Count - 1;
+            var lastColumn = gw.Columns.Count - 1;
             for (int i = 0; i < gw.Columns.Count - 1; i++)
             {
                 workingWidth -= gw.Columns[i].ActualWidth;
             }
             // For example, a 600-wide list with a 17-wide scroll bar and earlier columns of 150
             // and 200 gives the last column 233.
-            gw.Columns[col1].Width = workingWidth;
+            gw.Columns[lastColumn].Width = workingWidth;
         }
 
         private void BackupItems_Loaded(object sender, RoutedEventArgs e)
         {
-            resize(sender as ListView);
+            Resize(sender as ListView);
         }
     }
 }
