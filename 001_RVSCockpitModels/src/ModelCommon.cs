@@ -57,8 +57,7 @@ namespace RVSCockpit.Models
             using (SHA256Managed sha256 = new SHA256Managed())
             {
                 //Convert encrypted result to Base64 String and pass it to please-store-me method :-)
-                string hashData = Convert.ToBase64String(sha256.ComputeHash(utf8text));
-                return hashData;
+                return Convert.ToBase64String(sha256.ComputeHash(utf8text));
             }
         }
 

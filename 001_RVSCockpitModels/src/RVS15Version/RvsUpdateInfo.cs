@@ -101,8 +101,7 @@ namespace RVSCockpit.Models.RVS15Version
             string body = GetString();
             Hash = GenerateMessageBodyHash(body);
 
-            var xml = this.GetXmlString(this);
-            return xml;
+            return this.GetXmlString(this);
         }
 
         private string GetString()
@@ -199,8 +198,7 @@ namespace RVSCockpit.Models.RVS15Version
             using (SHA256Managed sha256 = new SHA256Managed())
             {
                 //Convert encrypted result to Base64 String and pass it to please-store-me method :-)
-                string hashData = Convert.ToBase64String(sha256.ComputeHash(utf8Text));
-                return hashData;
+                return Convert.ToBase64String(sha256.ComputeHash(utf8Text));
             }
         }
     }
