@@ -117,11 +117,11 @@ namespace RVSCockpit
 			settings = Container.Resolve<ISettingsManager>();
 			// Element 0 is the program path, so only the first real argument is used, as the
 			// update source; any further arguments are ignored.
-			string[] s = Environment.GetCommandLineArgs();
-		    log.Information(LogItem.Create("Commandline: <" + String.Join(",", s) + ">"));
-		    if (s.Length > 1)
+			string[] commandLineArgs = Environment.GetCommandLineArgs();
+		    log.Information(LogItem.Create("Commandline: <" + String.Join(",", commandLineArgs) + ">"));
+		    if (commandLineArgs.Length > 1)
 		    {
-			    settings.SetUpdateSource(s[1]);
+			    settings.SetUpdateSource(commandLineArgs[1]);
 		    }
 
 		    IEventAggregator ev = Container.Resolve<IEventAggregator>();
@@ -188,10 +188,9 @@ namespace RVSCockpit
 						    return;
 					    }
 
-					    // Both enums are compared by numeric value. Only a server installation
-					    // stores the name, number and GUID and becomes the database owner, all
-					    // with the GUID the dialog produced.
-					    if ((int)registryService.InstallationType == (int)InstallationTypeEnum.Server)
+					    // Only a server installation stores the name, number and GUID and
+					    // becomes the database owner, all with the GUID the dialog produced.
+					    if (registryService.InstallationType == InstallationTypeEnum.Server)
 					    {
 						    // We need data here
 						    settings.Reych.Reychsname = cb.Arg.ReychsName;
@@ -241,7 +240,7 @@ namespace RVSCockpit
 				    }
 
 				    // DB Update? Permitted only for DBOwner
-				    if ((int)registryService.InstallationType == (int)InstallationTypeEnum.Server)
+				    if (registryService.InstallationType == InstallationTypeEnum.Server)
 				    {
 					    TakeAction(dbInfo, rmgr, ev);
 				    }
@@ -533,9 +532,7 @@ namespace RVSCockpit
 		/// <returns></returns>
 		private DbUpdateInfo DownloadRvsUpdateInfo()
 		{
-			var result = DbUpdateInfoServices.GetUpdateInfo();
-
-			return result;
+			return DbUpdateInfoServices.GetUpdateInfo();
 		}
 
 		private void DownloadVersionInfo()
