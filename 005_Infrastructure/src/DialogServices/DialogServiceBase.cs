@@ -58,16 +58,16 @@ namespace Infrastructure.DialogServices
 
         public DialogResult ShowFolderBrowserDialog(IFolderBrowserDialog folderBrowserDialog)
         {
-            return _folderBrowserDialog.ShowDialog(folderBrowserDialog); ;
+            return _folderBrowserDialog.ShowDialog(folderBrowserDialog);
         }
         public bool? ShowOpenFileDialog(IOpenFileDialog openFileDialog)
         {
-            return _openFileDialog.ShowDialog(openFileDialog); ;
+            return _openFileDialog.ShowDialog(openFileDialog);
         }
 
         public bool? ShowSaveFileDialog(ISaveFileDialog saveFileDialog)
         {
-            return _saveFileDialog.ShowDialog(saveFileDialog); ;
+            return _saveFileDialog.ShowDialog(saveFileDialog);
         }
 
         protected void ShowDialog(string viewname, DialogNotification notification) 
@@ -119,9 +119,9 @@ namespace Infrastructure.DialogServices
 
             DialogHostForm formHost = new DialogHostForm();
 
-            // GetHostVM returns the hosted DialogHostView; its DataContext is the view model whose
+            // GetHostView returns the hosted DialogHostView; its DataContext is the view model whose
             // Container the view shows as content.
-            DialogHostViewmodel vm = (DialogHostViewmodel)formHost.GetHostVM().DataContext;
+            DialogHostViewmodel vm = (DialogHostViewmodel)formHost.GetHostView().DataContext;
 
             //view in the host
             vm.Container = container;
@@ -199,9 +199,9 @@ namespace Infrastructure.DialogServices
                 );
             }
 
-            var w_size = new Size(((UserControl)element).MinWidth, ((UserControl)element).MinHeight);
+            var minSize = new Size(((UserControl)element).MinWidth, ((UserControl)element).MinHeight);
 
-            var desiredPixelSize = (Size)matrix.Transform((Vector)w_size);
+            var desiredPixelSize = (Size)matrix.Transform((Vector)minSize);
             return desiredPixelSize;
         }
 
@@ -246,8 +246,6 @@ namespace Infrastructure.DialogServices
         protected void ShowPopup<T, T2>(string viewname, T notification, Action<T2> callback) where T2 : IDialogConfirmation, new() where T : IDialogNotification, new()
         {
             _log.Information(LogItem.Create($"Show popup: {viewname}"));
-            typeof(T).GetInterfaces();
-            typeof(T2).GetInterfaces();
 
             // The overlay must be registered in PopupRegion and declares PopupContainerRegion
             // itself. Calling OnActivate(null) on its view model shows it; PopUpContainerViewmodel

@@ -1,7 +1,7 @@
 /*
  * Windows Forms window that hosts a WPF DialogHostView in an ElementHost filling the client area.
  * The dialog service sets the content to show through the view's DialogHostViewmodel, which it
- * reaches via GetHostVM.
+ * reaches via GetHostView.
  */
 using LogServices;
 using System;
@@ -47,11 +47,10 @@ namespace Infrastructure.DialogServices.Views
         /// <summary>
         /// Returns the hosted view, not its view model; callers read DataContext from it.
         /// </summary>
-        public UserControl GetHostVM()
+        public UserControl GetHostView()
         {
 
-            var vm = (UserControl)elementHost1.Child;
-            return vm;
+            return (UserControl)elementHost1.Child;
         }
 
         private void DialogHostForm_Load(object sender, EventArgs e)
