@@ -106,14 +106,14 @@ namespace RVSCockpit.DAL.BackupRestore
                 };
                 // Any state other than Finished stops the backup here, so no copy starts and
                 // LastBackup keeps its old value.
-                WorkerCompletedResult zipAboutResult = zipWrapper.Run(cts, zipArgs);
-                if (zipAboutResult.State != CompletedState.Finished)
+                WorkerCompletedResult zipResult = zipWrapper.Run(cts, zipArgs);
+                if (zipResult.State != CompletedState.Finished)
                 {
                     // Zipdatei löschen bei allen Fehlschlägen
                     FileService.Delete(fnBackupId);
                     FileService.Delete(fnBackupZipLocal);
-                    log.Error("{@WorkerCompletedResult}", zipAboutResult);
-                    return zipAboutResult;  // Weiterverarbeitung macht keinen Sinn
+                    log.Error("{@WorkerCompletedResult}", zipResult);
+                    return zipResult;  // Weiterverarbeitung macht keinen Sinn
                 }
             }
 

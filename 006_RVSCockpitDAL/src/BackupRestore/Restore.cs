@@ -57,7 +57,7 @@ namespace RVSCockpit.DAL.BackupRestore
             }
 
             // zunächst vorhandene *.fmpur Dateien umbenennen, die dann später vom Entpacken überschrieben werden
-            var unZipArps = new UnZipArgs
+            var unZipArgs = new UnZipArgs
             {
                 Password = "",
                 TargetDirectory = registry.RVSPath,
@@ -78,7 +78,7 @@ namespace RVSCockpit.DAL.BackupRestore
                 {
                     RaiseProgressChanged(this, args, "Entpacke");
                 };
-                WorkerCompletedResult result = iUnzip.Run(cts, unZipArps);
+                WorkerCompletedResult result = iUnzip.Run(cts, unZipArgs);
                 if (result.State != CompletedState.Finished)
                 {
                     return result;  // Fehler bei Entpacken

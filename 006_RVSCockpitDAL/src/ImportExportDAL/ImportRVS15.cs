@@ -75,7 +75,7 @@ namespace RVSCockpit.DAL.ImportExportDAL
             Token = cts;
             // The target is the database folder from the registry; files of the same name there
             // are replaced.
-            UnZipArgs p = new UnZipArgs()
+            UnZipArgs unZipArgs = new UnZipArgs()
             {
                 FilesToExtract = files2Import,
                 Password = args.Password,
@@ -90,7 +90,7 @@ namespace RVSCockpit.DAL.ImportExportDAL
             foreach (Files4Zip z4z in files2Import)
             {
                 string fn = z4z.Filename;
-                string fnSource = Path.Combine(p.TargetDirectory, fn);
+                string fnSource = Path.Combine(unZipArgs.TargetDirectory, fn);
                 string fnBackup = fnSource + ".save";
                 // Only existing files get a ".save"; the restore step relies on this to know which
                 // files had an earlier version. Example: with rvs.fmpur present and rvsversion.csv
@@ -119,7 +119,7 @@ namespace RVSCockpit.DAL.ImportExportDAL
                     // A cancel before this point skips extraction and leaves unzipResult null.
                     if (!cts.IsCancellationRequested)
                     {   
-                        unzipResult = u.Run(cts, p);
+                        unzipResult = u.Run(cts, unZipArgs);
                     }
                 }
             }
@@ -142,7 +142,7 @@ namespace RVSCockpit.DAL.ImportExportDAL
                 foreach (Files4Zip z4z in files2Import)
                 {
                     string fn = z4z.Filename;
-                    string fnSource = Path.Combine(p.TargetDirectory, fn);
+                    string fnSource = Path.Combine(unZipArgs.TargetDirectory, fn);
                     string fnBackup = fnSource + ".save";
                     if (FileService.Exists(fnBackup))
                     {
@@ -165,7 +165,7 @@ namespace RVSCockpit.DAL.ImportExportDAL
             foreach (Files4Zip z4z in files2Import)
             {
                 string fn = z4z.Filename;
-                string fnSource = Path.Combine(p.TargetDirectory, fn);
+                string fnSource = Path.Combine(unZipArgs.TargetDirectory, fn);
                 string fnBackup = fnSource + ".save";
                 // Backups are removed only after the whole extraction finished.
                 if (FileService.Exists(fnBackup))

@@ -92,16 +92,16 @@ namespace RVSCockpit.DAL.Services
         protected virtual void ClearEvents()
         {
             // Every subscriber, including the initial empty delegate, is removed one by one.
-            Delegate[] fields = OnCompleted?.GetInvocationList() ?? new Delegate[0];
-            foreach (CompletedDelegate fi in fields)
+            Delegate[] handlers = OnCompleted?.GetInvocationList() ?? new Delegate[0];
+            foreach (CompletedDelegate handler in handlers)
             {
-                OnCompleted -= fi;
+                OnCompleted -= handler;
             }
 
-            fields = OnProgressChanged?.GetInvocationList() ?? new Delegate[0];
-            foreach (ProgressChangedDelegate fi in fields)
+            handlers = OnProgressChanged?.GetInvocationList() ?? new Delegate[0];
+            foreach (ProgressChangedDelegate handler in handlers)
             {
-                OnProgressChanged -= fi;
+                OnProgressChanged -= handler;
             }
         }
         public virtual void Dispose()

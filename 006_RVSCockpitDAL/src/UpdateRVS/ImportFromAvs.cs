@@ -44,7 +44,7 @@ namespace RVSCockpit.DAL.UpdateRVS
             FileService.CreateDirectoryIfNotExists(targetPath);
 
             // FilesToExtract stays empty because UnzipAll asks for every entry.
-            var jsonData = new UnZipArgs()
+            var unZipArgs = new UnZipArgs()
             {
                 Password = arg.Password,
                 TargetDirectory = arg.AvsTargetPath,
@@ -52,20 +52,20 @@ namespace RVSCockpit.DAL.UpdateRVS
                 FilesToExtract = new List<Files4Zip>(),
                 UnzipAll = true,
             };
-            log.Information(LogItem.Create($"{{@{nameof(UnZipArgs)}}}", jsonData));
+            log.Information(LogItem.Create($"{{@{nameof(UnZipArgs)}}}", unZipArgs));
 
             using (var unZipper = ServiceLocator.Current.GetInstance<IUnZipWrapper>())
             {
                 unZipper.OnProgressChanged += delegate (object sender, ProgressEventArgs pArgs) { RaiseProgressChanged(this, pArgs, "Entpacke"); };
-                var result2 = unZipper.Run(cts, jsonData);
-                log.Information(LogItem.Create($"{{@{nameof(WorkerCompletedResult)}}}", result2));
+                var unzipResult = unZipper.Run(cts, unZipArgs);
+                log.Information(LogItem.Create($"{{@{nameof(WorkerCompletedResult)}}}", unzipResult));
 
                 // Covers any state other than Finished, whether the unzipper was cancelled or
                 // failed.
-                if (result2.State != CompletedState.Finished)
+                if (unzipResult.State != CompletedState.Finished)
                 {
                     FileService.DeleteFilesAndFoldersRecursively(targetPath);
-                    return result2;
+                    return unzipResult;
                 }
             }
 

@@ -10,7 +10,6 @@ using CommonServiceLocator;
 using Infrastructure.FileServices;
 using RVSCockpit.DAL.Events;
 using RVSCockpit.DAL.Services;
-using RVSCockpit.DAL.Services;
 using RVSCockpit.Models;
 
 namespace RVSCockpit.DAL.UpdateRVS
@@ -30,7 +29,7 @@ namespace RVSCockpit.DAL.UpdateRVS
             var fmpRvsFile = System.IO.Path.Combine(arg.ImportPath, "rvs.fmpur");
 
             ev.GetEvent<UpdateHeaderTextEvent>().Publish(new UpdateHeaderTextEventArgs("RVS Datenbanken werden importiert ..."));
-            var workArg0 = new FileCopyList()
+            var copyList = new FileCopyList()
             {
                 new FileCopyArg() { SourceFilename = fmpRvsFile, DestinationFilename = settings.RvsDbFullPath }
             };
@@ -39,19 +38,19 @@ namespace RVSCockpit.DAL.UpdateRVS
 
             // The version file is optional; without it only the database is copied.
             if (FileService.Exists(versionFmpRvsFile))
-                workArg0.Add(new FileCopyArg() { SourceFilename = versionFmpRvsFile, DestinationFilename = settings.RvsVersionFilename });
+                copyList.Add(new FileCopyArg() { SourceFilename = versionFmpRvsFile, DestinationFilename = settings.RvsVersionFilename });
 
             using (var fileCopy = ServiceLocator.Current.GetInstance<FileCopy>())
             {
                 fileCopy.OnProgressChanged += delegate (object sender, ProgressEventArgs pArgs) { RaiseProgressChanged(this, pArgs, "Kopiere"); };
-                var result0 = fileCopy.Run(cts, workArg0);
+                var copyResult = fileCopy.Run(cts, copyList);
 
                 // Restores the backed-up database and passes the copy worker's result on
                 // unchanged.
-                if (result0.State != CompletedState.Finished)
+                if (copyResult.State != CompletedState.Finished)
                 {
                     CleanupFiles();
-                    return result0;
+                    return copyResult;
                 }
             }
 

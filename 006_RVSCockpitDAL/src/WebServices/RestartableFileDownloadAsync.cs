@@ -166,7 +166,7 @@ namespace RVSCockpit.DAL.WebServices
                         log.Information(LogItem.Create($"Download wird fortgesetzt, bisher empfangen {Infrastructure.Services.FileSizeConverter.Format(existingLength)}, Restlänge {FileSizeConverter.Format(response.ContentLength)}"));
                         // A 206 reply to a range starting at 0 carries the whole file, so it is
                         // written fresh rather than appended.
-                        partial = (existingLength > 0) ? true : false;
+                        partial = existingLength > 0;
                     }
                     else
                     {
