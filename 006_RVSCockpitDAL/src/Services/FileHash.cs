@@ -37,23 +37,23 @@ namespace RVSCockpit.DAL.Services
                 using (FileStream fStr = new FileStream(fhArg.FileToHash, FileMode.Open, FileAccess.Read))
                 {
                     var fileLength = fStr.Length;
-                    int tBuffer = 0;
+                    int bytesRead = 0;
                     long totalBytesRead = 0;
-                    while ((tBuffer = fStr.Read(transferBuffer, 0, transferBuffer.Length)) > 0)
+                    while ((bytesRead = fStr.Read(transferBuffer, 0, transferBuffer.Length)) > 0)
                     {
                         if (cts.IsCancellationRequested)
                             return new WorkerCompletedResult(CompletedState.Cancelled);
 
-                        totalBytesRead += tBuffer;
+                        totalBytesRead += bytesRead;
                         // For example, a 25 MB file is hashed as two 10 MB blocks and a final 5 MB
                         // block that completes the hash.
                         if (totalBytesRead == fileLength) //last block of file
                         {
-                            sha256.TransformFinalBlock(transferBuffer, 0, tBuffer);
+                            sha256.TransformFinalBlock(transferBuffer, 0, bytesRead);
                         }
                         else
                         {
-                            sha256.TransformBlock(transferBuffer, 0, tBuffer, transferBuffer, 0);
+                            sha256.TransformBlock(transferBuffer, 0, bytesRead, transferBuffer, 0);
                         }
                         // Progress is reported after each block with the bytes hashed so far
                         // against the file length.
