@@ -613,10 +613,8 @@ namespace RVSCockpit.ViewModels.LaunchRVS
         // version CSV is missing, the text stays empty.
         this.RvsVersionString = "";
         RvsVersion rvsVersion = this.SetRvsVersionString(args.WorkingDirectory, true, args.Startmode == Startmode.Probierstube);
-        // SetRvsVersionString has saved the update record with its trial marker; a fresh one is
-        // written only where the folder has none.
-        if (rvsVersion != null && !RvsUpdate.CsvExists(args.WorkingDirectory))
-          new RvsUpdate(rvsVersion).SaveAsCsv(args.WorkingDirectory);
+        // SetRvsVersionString has saved the update record with its trial marker wherever it read a
+        // version.
         this.log.Information(LogItem.Create("{@RvsVersion}", rvsVersion));
         this.ev.GetEvent<SetMessageEvent>().Publish(new SetMessageEventArgs(InfoTypes.NONE, ""));
         // A version with a real last update date ends here. A missing version or one with
