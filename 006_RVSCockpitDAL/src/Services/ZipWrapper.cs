@@ -1,8 +1,8 @@
 /*
  * Builds a zip archive from a list of files as a cancellable worker and reports byte progress
  * under the label "Packe". Before writing, an existing archive of the same name is moved aside to
- * a ".save" file; if the run fails or ends cancelled, the partial archive is deleted and the
- * ".save" file is moved back. A non-empty password switches on WinZip AES-256 encryption. The
+ * a ".save" file; a cancelled run deletes the partial archive, and a failed or cancelled run moves
+ * the ".save" file back. A non-empty password switches on WinZip AES-256 encryption. The
  * SaveProgress handler reads the shared Token both to stop the library and to forward progress.
  */
 using System;
@@ -116,10 +116,7 @@ namespace RVSCockpit.DAL.Services
                 {
                     FileService.Delete(args.ZipFilename);
                 }
-                if (FileService.Exists(tempFn))
-                {
-                    FileService.Move(tempFn, args.ZipFilename);
-                }
+                MoveSaveBack(args.ZipFilename, tempFn);
                 return new WorkerCompletedResult(CompletedState.Cancelled, null, "");
             }
 
@@ -127,7 +124,8 @@ namespace RVSCockpit.DAL.Services
         }
 
         /// <summary>
-        /// After a failed save the ".save" file, if one was made, takes the archive's name again.
+        /// After a failed or cancelled save the ".save" file, if one was made, takes the
+        /// archive's name again.
         /// </summary>
         private static void MoveSaveBack(string zipFilename, string tempFn)
         {
